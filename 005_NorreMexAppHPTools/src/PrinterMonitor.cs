@@ -1,0 +1,261 @@
+namespace NorreMex.App.HPTools
+{
+	// PrinterMonitor - Installed printer discovery support
+
+	using System;
+	using System.Threading;
+	using System.Collections;
+	using System.Management;
+
+	public class PrinterMonitor : IDisposable
+    {
+		private int _lastTimeAccessed = -1;
+		private Thread _tracker;
+		private static Timer _timer;
+		private static TimerCallback _timerDelegate;
+		private bool _timerInitialized = false;
+		private Hashtable _printerList;
+		private int _timerDueTime;
+		private ManagementObjectSearcher _printerSearch;
+		private int _delayTime1 = 0;
+		private int _delayTime2 = 0;
+		private int _delayMinutes = 0;
+		private int _delayLength = 0;
+
+
+		public event PrinterChangeEventHandler PrinterChange;
+
+		#region Constructors and Initialization
+
+		public PrinterMonitor ()
+		{
+			_printerList = Hashtable.Synchronized (new Hashtable ());
+			Init ();
+
+			_printerSearch = new ManagementObjectSearcher("select * from Win32_Printer");
+			UpdateLastTimeAccessed ();
+
+			//get the delay values
+			_delayLength = (int)Preferences.GetValue ("WMIDelayLength");
+			_delayMinutes = (int) Preferences.GetValue ("WMIDelayMinutes");
+
+			string delayTimes = (string) Preferences.GetValue ("WMIDelayTimes");
+			int i = delayTimes.IndexOf (",");
+
+			_delayTime1 = Convert.ToInt32 (delayTimes.Substring (0, i));
+			_delayTime2 = Convert.ToInt32 (delayTimes.Substring (i + 1));
+		}
+
+		private void UpdateLastTimeAccessed ()
+		{
+			_lastTimeAccessed = Environment.TickCount;
+		}
+
+		/// <summary>
+		/// Sets the polling period of the timer
+		/// </summary>
+		private void Init ()
+		{
+			_timerDueTime = 10000;
+		}	
+	
+		#endregion
+
+		#region IDisposable Members		
+		private void Cleanup ()
+		{
+			_timer.Dispose ();
+			_printerList = null;
+			_printerSearch.Dispose ();
+		}
+
+		#endregion
+
+		public void StartTracking ()
+		{
+
+			HPDebug.DebugOutput.WriteLine(this.GetType().Name + ": Starting to track printers...",
+				(int)HPDebug.HPLevels.HPLevelVerbose);
+			_tracker = new Thread (new ThreadStart (MonitorMain));
+			_tracker.Start ();
+		}
+
+		public void StopListening ()
+		{
+			if (_tracker != null)
+			{
+				HPDebug.DebugOutput.WriteLine(this.GetType().Name + ": Stop the tracker thread...",
+					(int)HPDebug.HPLevels.HPLevelVerbose);
+				
+				Cleanup ();
+
+				_tracker.Abort ();
+				_tracker = null;	
+			}
+		}
+
+		private void MonitorMain ()
+		{
+			try
+			{
+				foreach(ManagementObject printer in _printerSearch.Get())
+				{
+					_printerList.Add(printer["Name"],printer);
+					printer.Dispose();
+				}
+			}
+			catch (Exception e)
+			{
+				HPDebug.DebugOutput.WriteLine (this.GetType().Name + @":Printer enumeration is failing. {0}", 
+					(int)HPDebug.HPLevels.HPLevelVerbose, e.Message);
+			}
+
+			System.GC.Collect();
+
+			if (!_timerInitialized)
+			{
+				_timerDelegate = new TimerCallback (RetrievePrinters);
+				_timer = new Timer (_timerDelegate, null, 0, _timerDueTime);
+				_timerInitialized = true;
+			}
+
+		}
+
+		private void RetrievePrinters (object state)
+		{
+			DeviceEnumAction action;
+			System.Collections.Hashtable discoveredPrinters = null;
+
+
+			UpdateLastTimeAccessed ();
+
+			discoveredPrinters = Hashtable.Synchronized (new Hashtable ());
+
+			//skip the enumeration during the configured delay window
+			System.DateTime currentTime = System.DateTime.Now;			
+			int hhour = currentTime.Hour;			
+			int minutes = currentTime.Minute;
+			int gap = minutes - _delayMinutes; 
+
+			if (((hhour != _delayTime1) && (hhour != _delayTime2)) || 
+				(gap <0 || gap >= this._delayLength))
+			{
+				try
+				{
+					foreach (ManagementObject printer in _printerSearch.Get())
+					{
+						action = CompareAddList (printer);
+						if (action.Equals (DeviceEnumAction.NoChange))
+						{
+							discoveredPrinters.Add (printer["Name"],true);
+						}
+						else
+						{
+							_printerList.Add (printer["Name"], printer);
+							discoveredPrinters.Add (printer["Name"],true);
+							PrintMonitorEventArgs e = new PrintMonitorEventArgs (action, printer);
+							if (PrinterChange != null)
+								PrinterChange (this, e);
+						}
+
+						printer.Dispose();
+					}
+
+					CompareDeleteList (discoveredPrinters);
+				}
+				catch (Exception e)
+				{
+					HPDebug.DebugOutput.WriteLine (this.GetType().Name + @":Printer enumeration is failing. {0}", 
+						(int)HPDebug.HPLevels.HPLevelVerbose, e.Message);
+				}
+			}
+
+			discoveredPrinters = null;	
+			System.GC.Collect();
+		}
+		private DeviceEnumAction CompareAddList(ManagementObject printer)
+		{
+			if (_printerList.ContainsKey (printer["Name"]))
+			{
+				return DeviceEnumAction.NoChange;
+			}
+			else
+			{
+				return DeviceEnumAction.Add;
+			}
+		}
+
+		private void CompareDeleteList(Hashtable discoveredPrinters)
+		{
+			Hashtable deleteList = Hashtable.Synchronized (new Hashtable ());
+
+			try
+			{
+				IDictionaryEnumerator Enumerator;
+				Enumerator = _printerList.GetEnumerator ();
+				while (Enumerator.MoveNext ())
+				{
+					if (!discoveredPrinters.ContainsKey (Enumerator.Key))
+					{
+						PrintMonitorEventArgs e = new PrintMonitorEventArgs (DeviceEnumAction.Remove, (ManagementObject) Enumerator.Value);
+						deleteList.Add (Enumerator.Key, true);
+						if (PrinterChange != null)
+							PrinterChange (this, e);
+					}
+				}
+
+				IDictionaryEnumerator Enumerator2;
+				Enumerator2 = deleteList.GetEnumerator ();
+				while (Enumerator2.MoveNext ())
+				{
+					_printerList.Remove (Enumerator2.Key);
+				}
+			}
+			catch (Exception e)
+			{
+				HPDebug.DebugOutput.WriteLine (this.GetType().Name + @":Printer delete is failing. {0}", 
+					(int)HPDebug.HPLevels.HPLevelVerbose, e.Message);
+			}
+		}
+	
+
+		public void Dispose()
+		{}
+	}
+
+
+	public class PrintMonitorEventArgs : EventArgs 
+	{
+		DeviceEnumAction _devAction;
+		ManagementObject _printer;
+
+		public PrintMonitorEventArgs (DeviceEnumAction action, ManagementObject p)
+		{
+			_devAction = action;
+			_printer = p;
+		}
+
+		public DeviceEnumAction PrinterEvent
+		{
+			get
+			{
+				return _devAction;
+			}
+			set
+			{
+				_devAction = value;
+			}
+		}
+		public ManagementObject Printer
+		{
+			get
+			{
+				return _printer;
+			}
+			set
+			{
+				_printer = value;
+			}
+		}
+	}
+}
