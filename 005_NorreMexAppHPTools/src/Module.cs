@@ -6,7 +6,6 @@ using NorreMex.App.HPTools.HPDebug;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 namespace NorreMex.App.HPTools{
-    public enum ModuleStatus {Running, Stopped};
 
     /// <summary>
     /// Created by the StartupModuleManager/Configurator to hold status information about a 

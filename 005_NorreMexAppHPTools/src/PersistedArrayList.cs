@@ -15,7 +15,7 @@ namespace NorreMex.App.HPTools
 			switch (version.ToString (2))
 			{
 				case "1.0":
-				AddRange ((ICollection) info.GetValue ("ArrayList", base.GetType ()));
+				AddRange ((ICollection) info.GetValue ("ArrayList", typeof (ArrayList)));
 				break;
 
 				default:
@@ -44,7 +44,7 @@ namespace NorreMex.App.HPTools
 		public void GetObjectData (SerializationInfo info, StreamingContext context)
 		{
 			info.AddValue ("Version", (object)Version);
-			info.AddValue ("ArrayList", GetRange (0, Count));
+			info.AddValue ("ArrayList", new ArrayList (this));
 		}
 
 	}

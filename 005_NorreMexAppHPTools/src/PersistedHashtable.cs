@@ -13,7 +13,7 @@ namespace NorreMex.App.HPTools
 			: base (info, context)
 
 		{
-			Version version = (Version) info.GetValue ("Version", typeof (Version));
+			Version version = (Version) info.GetValue ("PersistedVersion", typeof (Version));
 			switch (version.ToString (2))
 			{
 				case "1.0":
@@ -40,7 +40,7 @@ namespace NorreMex.App.HPTools
 
 		public override void GetObjectData (SerializationInfo info, StreamingContext context)
 		{
-			info.AddValue ("Version", (object)Version);
+			info.AddValue ("PersistedVersion", (object)Version);
 			base.GetObjectData (info, context);
 		}
 	}

@@ -14,6 +14,12 @@ namespace NorreMex.App.HPTools.HPDebug {
         private static string[] m_debugClasses;
         private static bool m_debugOff;
 
+        // Lower is more important: a message is written when its level is at or below DebugLevel.
+        public const int DEBUG_LEVEL_ALWAYS = 1;
+        public const int DEBUG_LEVEL_MINIMAL = 2;
+        public const int DEBUG_LEVEL_VERBOSE = 4;
+        public const int DEBUG_LEVEL_GREATEST = 5;
+
         /// <summary>
         /// Writers are created only when debugging is not switched off; any failure, including a
         /// missing preference, turns debugging off for the process.
@@ -138,4 +144,12 @@ namespace NorreMex.App.HPTools.HPDebug {
             return !m_debugOff;
         }
     }//class DebugOutput
+
+    /// <summary>
+    /// Debug levels on the same scale as DebugOutput's constants.
+    /// </summary>
+    public enum HPLevels {
+        HPLevelError = 1,
+        HPLevelVerbose = 4
+    }
 }

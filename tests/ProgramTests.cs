@@ -1,0 +1,61 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace HPTools.Tests
+{
+    public class ProgramTests
+    {
+        /// <summary>
+        /// Starts the built program from folder with the given standard input, and returns its
+        /// exit code and what it wrote.
+        /// </summary>
+        public static int Run(string folder, string input, out string output)
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mono", "HPTools.exe");
+            start.WorkingDirectory = folder;
+            start.UseShellExecute = false;
+            start.RedirectStandardInput = true;
+            start.RedirectStandardOutput = true;
+            start.RedirectStandardError = true;
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (Process program = Process.Start(start))
+            {
+                program.StandardInput.Write(input);
+                program.StandardInput.Close();
+                output = program.StandardOutput.ReadToEnd() + program.StandardError.ReadToEnd();
+                Assert.True(program.WaitForExit(60000), "the program did not end");
+                return program.ExitCode;
+            }
+        }
+
+        public static void CopyProgram(string folder)
+        {
+            foreach (string file in new[] { "HPTools.exe", "WmiStandIn.dll" })
+            {
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(folder, file), true);
+            }
+        }
+
+        [Fact]
+        public void ProgramRunsFromItsFolderUntilItsInputEnds()
+        {
+            string output;
+            Assert.Equal(0, Run(AppDomain.CurrentDomain.BaseDirectory, "a command no module knows\n", out output));
+        }
+
+        [Fact]
+        public void ProgramFailsWithoutItsManifest()
+        {
+            using (TestRoot root = new TestRoot())
+            {
+                CopyProgram(root.Root);
+                File.Delete(root.Root + "/defaults/manifest.xml");
+                string output;
+                Assert.NotEqual(0, Run(root.Root, "", out output));
+                Assert.Contains("manifest.xml", output);
+            }
+        }
+    }
+}
