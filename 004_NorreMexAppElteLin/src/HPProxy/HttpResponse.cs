@@ -28,7 +28,7 @@ namespace NorreMex.App.ElteLin.HPProxy {
     #region Utility Methods
         private void AddHeaders(string[] headers) {
             // handle response line first
-            string[] responseCodeInfo = headers[0].Split(new char[] { ' ' });
+            string[] responseCodeInfo = headers[0].Split(new char[] { ' ' }, 3);
             m_responseVersion = responseCodeInfo[0];
             m_responseCode = responseCodeInfo[1];
             m_responseCodeMessage = responseCodeInfo[2];
