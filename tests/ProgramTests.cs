@@ -57,5 +57,23 @@ namespace HPTools.Tests
                 Assert.Contains("manifest.xml", output);
             }
         }
+    
+        [Fact]
+        public void ProgramPrintsTheEnumerationItBuiltAtAVerboseDebugLevel()
+        {
+            using (TestRoot root = new TestRoot("DebugStdOut", 4))
+            {
+                root.AddPrinter("Office", "Color Laser 500 PCL 6", "IP_127.0.0.2", "127.0.0.2", 9100);
+                root.AddPrinter("Desk", "Mono Laser 100", "USB001");
+                CopyProgram(root.Root);
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AppInit.xml"), root.Root + "/AppInit.xml", true);
+                string output;
+                Assert.Equal(0, Run(root.Root, "", out output));
+                string enumeration = output.Substring(output.IndexOf("Response Buffer: ")).Replace("\r\n", "\n");
+                Assert.Contains("PrinterName=Desk\nDriverName=Mono Laser 100\nPrinterAddress=USB001\n", enumeration);
+                Assert.Contains("PrinterName=Office\nDriverName=Color Laser 500 PCL 6\nPrinterAddress=127.0.0.2\n", enumeration);
+                Assert.Contains("PrinterMonitor: Stop the tracker thread", enumeration);
+            }
+        }
     }
 }

@@ -33,6 +33,8 @@ namespace HPTools.Tests
             Root = Path.Combine(Path.GetTempPath(), "hptools-" + AppName);
             Directory.CreateDirectory(Root + "/defaults");
             Directory.CreateDirectory(Root + "/wmi");
+            Directory.CreateDirectory(Root + "/products");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "products/ModelList.xml"), Root + "/products/ModelList.xml");
             Environment.SetEnvironmentVariable("WMI_STORE", Root + "/wmi");
             WriteManifest(debug, level, values);
             WriteAppInit();

@@ -6,6 +6,7 @@ using System.Text;
 using NorreMex.App.ElteLin.HPDevice;
 using NorreMex.App.HPTools.HPDebug;
 using NorreMex.App.ElteLin;
+using NorreMex.App.ElteLin.IProdXRef;
 
 namespace NorreMex.App.Enumeration.DeviceEnumeration
 {
@@ -254,6 +255,14 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
             } // for ( responses  =  1 ; responses < len .. )	
 
             record  = null;
+            // Devices that this enumeration no longer holds are cleaned up, so they stop polling.
+            foreach (ClientDevice dev in _devContainer.Values)
+            {
+                if (!_clientDevs.ContainsValue(dev))
+                {
+                    dev.CleanUp();
+                }
+            }
             // From here on, add, remove and update work on this new table, and the next Enumerate
             // compares duplicates against it.
             _devContainer = _clientDevs;

@@ -42,9 +42,10 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
                     if (_devAction == DeviceEnumAction.Enumerate)
                     {
                         // The refresh flag decides whether the processor parses new data or
-                        // returns the enumerator already held.
+                        // returns the enumerator already held; with no printers there is none,
+                        // and the list is empty.
                         ClientEnumerator enumList = _enumProcessor.GetClientEnumerator(refresh);
-                        _devices = enumList.ClientDeviceList;
+                        _devices = (enumList != null) ? enumList.ClientDeviceList : new Hashtable();
                     }
                     // Add a device
                     else if (_devAction == DeviceEnumAction.Add)

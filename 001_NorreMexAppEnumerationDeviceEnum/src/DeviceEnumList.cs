@@ -197,8 +197,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
         {
             get
             {
-                // This enumerates on the argument object, but DeviceList only changes when the
-                // event handler runs, so the returned table may be the earlier one.
+                // The refreshed enumeration reaches DeviceList through the event handler.
                 _getDevEnum.RefreshEnumeration(refresh);
                 return _devEnum.DeviceList;
             }
@@ -286,7 +285,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
             if (DeviceEnumList._devEnum != null)
             {
                 // DeviceList is null until a first event has been handled, and then this loop
-                // throws.
+                // throws; the initial enumeration handles one, even with no printers.
                 foreach (ClientDevice dev in DeviceEnumList._devEnum.DeviceList.Values)
                 {
                     DynamicData dd = (DynamicData)((dev["DynamicDeviceXML"]));

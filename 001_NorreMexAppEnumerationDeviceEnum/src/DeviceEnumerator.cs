@@ -6,6 +6,7 @@ using System.IO;
 using Microsoft.Win32;
 
 using NorreMex.App.HPTools;
+using HPDebug = NorreMex.App.HPTools.HPDebug;
 
 namespace NorreMex.App.Enumeration.DeviceEnumeration
 {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 
 using NorreMex.App.HPTools;
+using HPDebug = NorreMex.App.HPTools.HPDebug;
 
 namespace NorreMex.App.Enumeration.DeviceEnumeration
 {

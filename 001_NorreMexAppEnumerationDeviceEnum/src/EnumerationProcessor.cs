@@ -5,7 +5,6 @@ using System.IO;
 using System.Text; 
 using NorreMex.App.ElteLin.HPDevice;
 using NorreMex.App.ElteLin; 
-using NorreMex.App.HPTools.Init;
 using NorreMex.App.HPTools.HPDebug;
 using NorreMex.App.HPTools;
 using NorreMex.App.ElteLin.IProdXRef; 

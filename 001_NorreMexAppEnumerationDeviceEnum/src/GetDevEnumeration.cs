@@ -98,9 +98,10 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
             // object to fill.
             if (Enum != null && _devEnumArgs != null)
             {
+                PRINTER_INFO printer = PrinterEnumeration.ToPrinterInfo(e.Printer);
                 DebugOutput.WriteLine(
                     "GetDevEnumeration.GetDynamicEnumeration({0}) called with {1} operation.",
-                    3, e.Printer.szPortName, e.PrinterEvent.ToString());
+                    3, printer.szPortName, e.PrinterEvent.ToString());
                 // An event kind other than these three keeps the action from the previous event.
                 if (e.PrinterEvent == NorreMex.App.HPTools.DeviceEnumAction.Add)
                 {
@@ -114,10 +115,10 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
                 {
                     _devEnumArgs.DeviceAction = DeviceEnumAction.Update;
                 }
-                RetrieveDeviceInfo(e.Printer, 
+                RetrieveDeviceInfo(printer, 
                     _devEnumArgs);
-                // Refresh is left true after the first event, so later handlers always ask for
-                // fresh data.
+                // Refresh is left true after the event; RefreshEnumeration sets it again for its
+                // own call.
                 Refresh = true;
                 Enum(this, _devEnumArgs);
             }
@@ -170,9 +171,12 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
             if (_devEnumArgs != null)
             {
                 _devEnumArgs.DeviceAction = DeviceEnumAction.Enumerate;
-                // The result is dropped here; callers read the list through DevicesEnumerated,
-                // which this path does not update.
-                _devEnumArgs.Enumerate(refresh);
+                // The subscribers (DevicesEnumerated) enumerate and keep the new list.
+                Refresh = refresh;
+                if (Enum != null)
+                {
+                    Enum(this, _devEnumArgs);
+                }
             }
         }
 

@@ -5,9 +5,9 @@ using NorreMex.App.HPTools;
 namespace NorreMex.App.HPTools
 {
     /// <summary>
-    /// Tells whether a device was added, removed or unchanged when devices are listed again.
+    /// Tells whether a device was added, removed, updated or unchanged when devices are listed again.
     /// </summary>
     public enum DeviceEnumAction {
-        Add, Remove, NoChange
+        Add, Remove, NoChange, Update
     }
 }

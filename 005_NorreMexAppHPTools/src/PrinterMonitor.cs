@@ -59,6 +59,31 @@ namespace NorreMex.App.HPTools
 			_timerDueTime = 10000;
 		}	
 	
+		/// <summary>
+		/// The period of the poll in milliseconds; 0 cancels the running poll and a negative value
+		/// throws.
+		/// </summary>
+		public short EnumPollingRate
+		{
+			get
+			{
+				return (short) _timerDueTime;
+			}
+			set
+			{
+				if (value < 0)
+				{
+					throw new ArgumentOutOfRangeException ("EnumPollingRate");
+				}
+				_timerDueTime = value;
+				if (_timerInitialized)
+				{
+					int period = (value == 0) ? Timeout.Infinite : value;
+					_timer.Change (period, period);
+				}
+			}
+		}
+
 		#endregion
 
 		#region IDisposable Members		
