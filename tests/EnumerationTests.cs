@@ -193,6 +193,18 @@ namespace HPTools.Tests
         }
 
         [Fact]
+        public void ZeroPollingRateCancelsThePollAndANegativeOneThrows()
+        {
+            DeviceEnumList list = Start();
+            list.EnumPollingRate = 200;
+            list.EnumPollingRate = 0;
+            _root.AddPrinter("Desk", "Mono Laser 100", "USB001");
+            Thread.Sleep(1000);
+            Assert.Empty(list.EnumerationHandler.DeviceList);
+            Assert.Throws<ArgumentOutOfRangeException>(() => list.EnumPollingRate = -1);
+        }
+
+        [Fact]
         public void PollsInsideTheDelayWindowAreSkipped()
         {
             DeviceEnumList list = Start(1, "WMIDelayTimes=string:" + TestRoot.QuietHours(true),
