@@ -46,6 +46,22 @@ namespace HPTools.Tests
         }
 
         [Fact]
+        public void EachTypedLineIsACommandLineForTheModules()
+        {
+            using (TestRoot root = new TestRoot("DebugStdOut", 4))
+            {
+                CopyProgram(root.Root);
+                File.WriteAllText(root.Root + "/AppInit.xml", File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AppInit.xml"))
+                    .Replace("<DependencyList>", "<StartupCmdLine>/enum</StartupCmdLine><DependencyList>"));
+                string output;
+                Assert.Equal(0, Run(root.Root, "", out output));
+                Assert.DoesNotContain("Getting device list", output);
+                Assert.Equal(0, Run(root.Root, "\n/enum now\n", out output));
+                Assert.Contains("Getting device list", output);
+            }
+        }
+
+        [Fact]
         public void ProgramFailsWithoutItsManifest()
         {
             using (TestRoot root = new TestRoot())
