@@ -16,6 +16,7 @@ namespace NorreMex.App.ElteLin.HPDevice
 		private int _portNumber;
 		private int _pollingRate;
 		private Timer _timer;
+		private int _polling;
 
 		public DynamicData(ClientDevice device, int portNumber)
 		{
@@ -38,27 +39,29 @@ namespace NorreMex.App.ElteLin.HPDevice
 
 		private void Poll(object state)
 		{
+			// A poll still waiting for a silent device lets the next ones pass.
+			if (Interlocked.Exchange(ref _polling, 1) == 1)
+			{
+				return;
+			}
 			string address = _device.Address;
 			try
 			{
 				using (TcpClient connection = new TcpClient())
 				{
-					// A poll waits one period at most, so a silent device does not pile polls up.
-					IAsyncResult attempt = connection.BeginConnect(address, _portNumber, null, null);
-					if (attempt.AsyncWaitHandle.WaitOne(_pollingRate) && connection.Connected)
-					{
-						DebugOutput.WriteLine("DynamicData.Poll(): {0} answered at {1}:{2}",
-							DebugOutput.DEBUG_LEVEL_VERBOSE, _device.PortName, address, _portNumber);
-						return;
-					}
+					connection.Connect(address, _portNumber);
 				}
-				DebugOutput.WriteLine("DynamicData.Poll(): {0} did not answer at {1}:{2}",
+				DebugOutput.WriteLine("DynamicData.Poll(): {0} answered at {1}:{2}",
 					DebugOutput.DEBUG_LEVEL_VERBOSE, _device.PortName, address, _portNumber);
 			}
 			catch (Exception e)
 			{
-				DebugOutput.WriteLine("DynamicData.Poll(): {0} could not be reached at {1}:{2}, {3}",
+				DebugOutput.WriteLine("DynamicData.Poll(): {0} did not answer at {1}:{2}, {3}",
 					DebugOutput.DEBUG_LEVEL_VERBOSE, _device.PortName, address, _portNumber, e.Message);
+			}
+			finally
+			{
+				_polling = 0;
 			}
 		}
 	}
