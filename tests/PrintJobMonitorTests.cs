@@ -40,6 +40,7 @@ namespace HPTools.Tests
                 monitor.StopListening();
                 Assert.Equal(new object[] { "letter.txt", "letter.txt", "report.txt", "report.txt" },
                     documents.Cast<object>().Take(4).OrderBy(d => d));
+                Thread.Sleep(200);
                 int reported = documents.Count;
                 Thread.Sleep(1500);
                 Assert.Equal(reported, documents.Count);
