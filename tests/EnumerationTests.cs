@@ -172,10 +172,14 @@ namespace HPTools.Tests
         [Fact]
         public void WithoutPrintersTheModuleStartsEmptyAndTheFusCallBackRuns()
         {
-            Start(4);
+            DeviceEnumList list = Start(4);
             Assert.Empty(DeviceEnumList.GetDevices(false));
             ((FUSManager)Probe["FUS"]).OnSessionSwitch(null, new SessionSwitchEventArgs(SessionSwitchReason.ConsoleDisconnect));
             Assert.Contains("<<< DeviceEnumList.FUSCallBack", _root.Output);
+            list.EnumPollingRate = 200;
+            _root.AddPrinter("Lab", "Color Laser 500 PS", "USB007");
+            PrintJobMonitorTests.WaitFor(() => DeviceEnumList.GetDevice("USB007") != null);
+            Assert.NotNull(DeviceEnumList.GetDevice("USB007"));
         }
 
         [Fact]

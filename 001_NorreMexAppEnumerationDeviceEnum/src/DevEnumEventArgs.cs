@@ -42,10 +42,9 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
                     if (_devAction == DeviceEnumAction.Enumerate)
                     {
                         // The refresh flag decides whether the processor parses new data or
-                        // returns the enumerator already held; with no printers there is none,
-                        // and the list is empty.
+                        // returns the enumerator already held.
                         ClientEnumerator enumList = _enumProcessor.GetClientEnumerator(refresh);
-                        _devices = (enumList != null) ? enumList.ClientDeviceList : new Hashtable();
+                        _devices = enumList.ClientDeviceList;
                     }
                     // Add a device
                     else if (_devAction == DeviceEnumAction.Add)

@@ -92,8 +92,10 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 		/// <param name="refresh"> Indication of whether to refresh the enumeration list </param>  
         public ClientEnumerator GetClientEnumerator(bool refresh)
         {
-            // First, get the memory stream with string data in it...
-            byte[] bytes = Encoding.UTF8.GetBytes(m_devEnum[refresh]);
+            // First, get the memory stream with string data in it... With no printers the text is
+            // empty; a bare "ENUM DEVICE" still gives an enumerator, with no devices, for later adds.
+            string enumText = m_devEnum[refresh];
+            byte[] bytes = Encoding.UTF8.GetBytes(enumText.Length > 0 ? enumText : "ENUM DEVICE");
             MemoryStream ms = new MemoryStream(bytes);
             StreamReader devInputStream = new System.IO.StreamReader(ms);
       
