@@ -119,9 +119,11 @@ namespace HPTools.Tests
         public void InitialEnumerationKeepsOneDevicePerPortOfASupportedModel()
         {
             InstallPrinters();
+            _root.AddPrinter("Lab #2", "Mono Laser 100", "USB003");
             Start();
             Hashtable devices = DeviceEnumList.GetDevices(false);
-            Assert.Equal(new[] { "IP_127.0.0.2", "USB001" }, Ports(devices));
+            Assert.Equal(new[] { "IP_127.0.0.2", "USB001", "USB003" }, Ports(devices));
+            Assert.Equal(new[] { "Lab #2" }, ((ClientDevice)devices["USB003"]).FriendlyNames.Cast<string>());
             ClientDevice network = (ClientDevice)devices["IP_127.0.0.2"];
             Assert.Equal(new[] { "Office", "Office Copy" }, network.FriendlyNames.Cast<string>().OrderBy(n => n));
             Assert.Equal("127.0.0.2", network.Address);
@@ -265,6 +267,48 @@ namespace HPTools.Tests
             Start();
             new EnumerationData(new Hashtable(), _root.Root + @"\products");
             Assert.Contains("PrinterName=Office Copy", EnumerationData.GetEnumeration("127.0.0.1"));
+            Assert.Contains("PrinterName=Office Copy", (string)EnumerationData.RestoreSavedData()["127.0.0.1"]);
+        }
+
+        [Fact]
+        public void ASecondInitialEnumerationShutsTheFirstOneDown()
+        {
+            using (Device device = new Device())
+            {
+                _root.AddPrinter("Lab", "Color Laser 550 PCL 6", "IP_127.0.0.1", "127.0.0.1", device.Port);
+                _root.WriteManifest("DebugStdOut", 1, "DevicePollingRate=integer:100");
+                _root.Load();
+                GetDevEnumeration enumeration = new GetDevEnumeration();
+                DevicesEnumerated handler = new DevicesEnumerated();
+                enumeration.Enum += handler.OnEnumOccurred;
+                try
+                {
+                    enumeration.GetInitialEnumeration(_root.Root + @"\products", false);
+                    PrintJobMonitorTests.WaitFor(() => device.Attempts >= 1);
+                    _root.RemoveInstance("Win32_Printer", "Lab");
+                    enumeration.GetInitialEnumeration(_root.Root + @"\products", false);
+                    Assert.Empty(handler.DeviceList);
+                    Assert.True(device.IsQuiet());
+                }
+                finally
+                {
+                    enumeration.ShutDown();
+                }
+            }
+        }
+
+        [Fact]
+        public void AQueueAddedOnAKnownPortJoinsItsDevice()
+        {
+            _root.AddPrinter("Office", "Color Laser 500 PCL 6", "IP_127.0.0.2", "127.0.0.2", 9100);
+            DeviceEnumList list = Start();
+            ClientDevice device = DeviceEnumList.GetDevice("IP_127.0.0.2");
+            list.EnumPollingRate = 200;
+            _root.AddPrinter("Office Copy", "Color Laser 500 PS", "IP_127.0.0.2", "127.0.0.2", 9100);
+            PrintJobMonitorTests.WaitFor(() => device.FriendlyNames.Contains("Office Copy")
+                || DeviceEnumList.GetDevice("IP_127.0.0.2") != device);
+            Assert.Same(device, DeviceEnumList.GetDevice("IP_127.0.0.2"));
+            Assert.Equal(new[] { "Office", "Office Copy" }, device.FriendlyNames.Cast<string>().OrderBy(n => n));
         }
 
         [Fact]

@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Globalization;
 using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Soap;
 using NorreMex.App.HPTools;
 using Xunit;
 
@@ -80,6 +82,40 @@ namespace HPTools.Tests
             _root.CaptureConsole();
             Assert.Null(PersistenceManager.GetObject("future"));
             Assert.StartsWith("Persistance Error", _root.Output);
+        }
+
+        /// <summary>
+        /// A class that the program never stores; it notes when a file builds it.
+        /// </summary>
+        [Serializable]
+        public class Foreign : ISerializable
+        {
+            public static bool Built;
+
+            public Foreign() {}
+
+            protected Foreign(SerializationInfo info, StreamingContext context)
+            {
+                Built = true;
+            }
+
+            public void GetObjectData(SerializationInfo info, StreamingContext context) {}
+        }
+
+        [Fact]
+        public void AFileNamingAClassThatIsNotStoredIsNotRead()
+        {
+            PersistenceManager.SetObject("name", new PersistedString("kept"));
+            Hashtable table = new Hashtable();
+            table["name"] = new PersistedString("kept");
+            table["other"] = new Foreign();
+            using (FileStream file = File.Create(_settings + _root.AppName + "_Storage.bin"))
+            {
+                new SoapFormatter().Serialize(file, table);
+            }
+            Foreign.Built = false;
+            Assert.Null(PersistenceManager.GetObject("name"));
+            Assert.False(Foreign.Built);
         }
 
         [Fact]

@@ -80,8 +80,10 @@ namespace HPTools.Tests
         [Fact]
         public void StartupAndShutdownCmdLinesStartAndStopTheirModule()
         {
-            _root.WriteAppInit("B|Beta|<StartupCmdLine>/beta</StartupCmdLine><ShutdownCmdLine>/nobeta</ShutdownCmdLine>");
-            Assert.Equal(new[] { "Beta init " }, Run("/beta"));
+            _root.WriteAppInit("A|Alpha|<StartupCmdLine>/alpha</StartupCmdLine>", "B|Beta|<StartupCmdLine>/beta</StartupCmdLine>"
+                + "<ShutdownCmdLine>/nobeta</ShutdownCmdLine><DependencyList><Dependency>A</Dependency></DependencyList>");
+            Assert.Empty(Run("/nobeta"));
+            Assert.Equal(new[] { "Alpha init ", "Beta init A" }, Run("/beta"));
             Assert.Empty(Run("/beta"));
             Assert.Equal(new[] { "Beta shutdown" }, Run("/nobeta"));
             Assert.Empty(Run("/nobeta"));

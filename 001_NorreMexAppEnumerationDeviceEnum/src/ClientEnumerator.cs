@@ -80,17 +80,10 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
                 buf = new StringBuilder();
             }
 
-            // The search and the replace both use the raw marker text; if it is absent the whole
-            // string stays one record, which the loop below then skips.
-            int firstIndex = buf.ToString().IndexOf(DelimitString);
-            int delimStringLength = DelimitString.Length;
-            if (firstIndex != -1) 
-            {
-                buf.Replace(DelimitString, NewDelimiter);
-            }						
-            // Split on '#' also splits any field value that itself contains '#', since the marker
-            // was turned into a single character.
-            string[] record = buf.ToString().Split(NewDelimiter.ToCharArray());
+            // Records are split at the marker text itself, so a '#' or any other character in a
+            // field value stays in its record; without a marker the whole string stays one record,
+            // which the loop below then skips.
+            string[] record = buf.ToString().Split(new string[] { DelimitString }, StringSplitOptions.None);
             Hashtable devMap = new Hashtable();
 
 
@@ -185,9 +178,8 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
                                 // to have locally attached up there
                                 if (ShouldReplace(client, list.name, isDefault))
                                 {
-                                    // MakeClientDevice looks up _devContainer by address, not
-                                    // port, so it may return a different device than the one found
-                                    // by port.
+                                    // MakeClientDevice finds the same device by port and adds
+                                    // this queue to it.
                                     client = MakeClientDevice(list, portName, address,
                                         addresses, port, printerName, deviceIPv6Addresses, macAddress, connectionType);
 
@@ -208,9 +200,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
                                 // the server is running prior to the client is discovered
                                 if (client != null)
                                 {
-                                    // Stored under the device's own port name, which can differ
-                                    // from portName when MakeClientDevice returned a device found
-                                    // by address.
+                                    // Stored under the device's own port name.
                                     _clientDevs[client.PortName] = client;
                                 }
                             } 
@@ -397,9 +387,8 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
             
             try
             {
-                // The lookup uses the address while devices are stored under port names, so an
-                // existing device is reused only when an address key is present.
-                ClientDevice client = (ClientDevice)_devContainer[address];
+                // Devices are stored under port names, so a device already on this port is reused.
+                ClientDevice client = (ClientDevice)_devContainer[portName];
 
                 // Build default info for this device
                 Hashtable defaultDevInfoMap = new Hashtable();

@@ -70,7 +70,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
         private static DevicesEnumerated _devEnum;
         /// <summary>
         /// The static fields are shared, so each new instance replaces the objects used by
-        /// GetDevices and GetDevice.
+        /// GetDevices and GetDevice, and shuts the earlier enumeration down.
         /// </summary>
         private static GetDevEnumeration _getDevEnum;
         private bool _moduleDisposed;
@@ -82,6 +82,11 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
             InitializePath();
             _listenForEnumChanges = true;
             _devEnum = new DevicesEnumerated();
+            // An earlier instance's enumeration is shut down before the shared field takes the new one.
+            if (_getDevEnum != null)
+            {
+                _getDevEnum.ShutDown();
+            }
             _getDevEnum = new GetDevEnumeration();
             _moduleDisposed = false;
 		}
@@ -97,8 +102,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
         /// future enumeration updates</param>
         public DeviceEnumList(bool listenForEnumChanges) : this()
         {
-            // Always false, whatever value is passed in.
-            _listenForEnumChanges = false;
+            _listenForEnumChanges = listenForEnumChanges;
         }
 
         /// <summary>
@@ -282,10 +286,9 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
         {
             DebugOutput.WriteLine(">>> DeviceEnumList.FUSCallBack",
                 DebugOutput.DEBUG_LEVEL_VERBOSE);
-            if (DeviceEnumList._devEnum != null)
+            // DeviceList is null until a first event has been handled.
+            if (DeviceEnumList._devEnum != null && DeviceEnumList._devEnum.DeviceList != null)
             {
-                // DeviceList is null until a first event has been handled, and then this loop
-                // throws; the initial enumeration handles one, even with no printers.
                 foreach (ClientDevice dev in DeviceEnumList._devEnum.DeviceList.Values)
                 {
                     DynamicData dd = (DynamicData)((dev["DynamicDeviceXML"]));

@@ -438,11 +438,13 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 											 out string resolvedPortType, out int resolvedPortNumber)
 		{
 			string resolvedPortValue;
+			System.Collections.ArrayList resolvedAddresses;
 
-			// The addresses argument is overwritten as an out parameter, so the caller's list is
-			// neither read nor filled.
+			// The addresses found are added to the caller's list, when one is given.
 			GetDynamicPortValues(printerName, portName, out resolvedPortType,
-				out resolvedPortValue, out addresses, out resolvedPortNumber);
+				out resolvedPortValue, out resolvedAddresses, out resolvedPortNumber);
+			if (addresses != null)
+				addresses.AddRange(resolvedAddresses);
 
 			return resolvedPortValue;
 		}
@@ -451,8 +453,11 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 			string resolvedPortType;
 			string resolvedPortValue;
 			int resolvedPortNumber;
+			System.Collections.ArrayList resolvedAddresses;
 			GetDynamicPortValues(printerName, portName, out resolvedPortType,
-				out resolvedPortValue, out addresses, out resolvedPortNumber);
+				out resolvedPortValue, out resolvedAddresses, out resolvedPortNumber);
+			if (addresses != null)
+				addresses.AddRange(resolvedAddresses);
 
 			return resolvedPortValue;
 

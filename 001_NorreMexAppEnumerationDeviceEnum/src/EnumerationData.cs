@@ -125,11 +125,23 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 		}
 
 		/// <summary>
-		/// Returns the persisted enumeration data.
+		/// Returns the persisted enumeration data by client address, or null when none is stored.
 		/// </summary>
 		public static Hashtable RestoreSavedData()
 		{
-			return (Hashtable)PersistenceManager.GetObject("EnumerationPMKey");
+			// The data is stored as a name/value collection.
+			System.Collections.Specialized.NameValueCollection enumPersist =
+				(System.Collections.Specialized.NameValueCollection)PersistenceManager.GetObject("EnumerationPMKey");
+			Hashtable saved = null;
+			if(enumPersist != null)
+			{
+				saved = new Hashtable();
+				foreach(string clientAddress in enumPersist)
+				{
+					saved[clientAddress] = enumPersist[clientAddress];
+				}
+			}
+			return saved;
 		}
 
 		/// <summary>

@@ -13,7 +13,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 	public class EnumerationPersistence : NameValueCollection, 
 		IObjectPersistence, System.Runtime.Serialization.ISerializable
 	{
-		protected Version _version;
+		protected Version _version = new Version("1.0.0.0");
 		
 		
 		/// <summary>
@@ -51,7 +51,6 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 		{
 			get
 			{
-				_version = new Version("1.0.0.0");
 				return _version;
 			} // get
 			set

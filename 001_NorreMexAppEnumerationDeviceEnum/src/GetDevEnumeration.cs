@@ -57,8 +57,11 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
         /// you should call this function again.</param>
         public void GetInitialEnumeration(string docPath, bool listenForEnumChanges)
         {
-            // A fresh argument object per call, so calling this again drops the previous processor
-            // without shutting it down.
+            // A fresh argument object per call; calling this again shuts the previous one down.
+            if (_devEnumArgs != null)
+            {
+                _devEnumArgs.ShutDown();
+            }
             _devEnumArgs = new DevEnumEventArgs(docPath);
             if (Enum != null)
             {
@@ -78,6 +81,8 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
         /// </summary>
         protected void RegisterForPrinterEvent()
         {
+            // Removed first, so a second initial enumeration leaves one handler.
+            _pm.PrinterChange -= new PrinterChangeEventHandler(GetDynamicEnumeration);
             _pm.PrinterChange += new PrinterChangeEventHandler(GetDynamicEnumeration);
             _pm.StartTracking();
         }

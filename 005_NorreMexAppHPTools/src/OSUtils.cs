@@ -13,9 +13,11 @@ namespace NorreMex.App.HPTools {
         public static void LaunchDefaultBrowser(string url) { 
             try {
                 RegistryKey theReg = Registry.ClassesRoot.OpenSubKey(@"http\shell\open\command");
-                // Throws a NullReferenceException when the key or its default value is missing,
-                // which the Win32Exception handler below does not catch.
-                string theBrowserPath = theReg.GetValue("").ToString();
+                // A missing key or default value gives an empty path, so the URL itself is started.
+                string theBrowserPath = (theReg == null) ? "" : Convert.ToString(theReg.GetValue(""));
+                if (theReg != null) {
+                    theReg.Close();
+                }
                 
                 // Everything up to ".exe" plus one more character is kept, so a quoted path
                 // "C:\b.exe" keeps its closing quote.

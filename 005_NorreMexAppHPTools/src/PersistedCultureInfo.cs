@@ -49,7 +49,6 @@ namespace NorreMex.App.HPTools
 		{
 			get
 			{
-				_version = new Version ("1.0.0.0");
 				return _version;
 			}
 			set

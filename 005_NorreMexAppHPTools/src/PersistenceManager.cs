@@ -40,7 +40,8 @@ namespace NorreMex.App.HPTools
 
 					if (persistenceObject == null)
 					{
-						persistenceObject = new Hashtable ();
+						// The file is there but could not be read: it is kept, not replaced.
+						return;
 					}
 
 					persistenceObject [key] = value;
@@ -75,7 +76,8 @@ namespace NorreMex.App.HPTools
 
 					if (persistenceObject == null)
 					{
-						persistenceObject = new Hashtable ();
+						// The file is there but could not be read: it is kept, not replaced.
+						return;
 					}
 
 					persistenceObject [key] = value;
@@ -90,7 +92,8 @@ namespace NorreMex.App.HPTools
 
 			if (persistenceObject == null)
 			{
-				persistenceObject = new Hashtable ();
+				// The file is there but could not be read: it is kept, not replaced.
+				return;
 			}
 
 			persistenceObject [key] = obj;
@@ -116,7 +119,8 @@ namespace NorreMex.App.HPTools
 
 			if (persistenceObject == null)
 			{
-				persistenceObject = new Hashtable ();
+				// The file is there but could not be read: it is kept, not replaced.
+				return;
 			}
 
 			persistenceObject [key] = obj;
@@ -174,9 +178,15 @@ namespace NorreMex.App.HPTools
 				{
 					if (reader.CanRead)
 					{
+						soapformatter.Binder = new StorageBinder ();
 						rtnVal = (Hashtable) soapformatter.Deserialize (reader);
 					}
 				}
+			}
+			catch (Exception ex) when (ex is FileNotFoundException || ex is DirectoryNotFoundException)
+			{
+				// Nothing is stored yet: an empty table, which a setter starts the file with.
+				rtnVal = new Hashtable ();
 			}
 			catch (SerializationException seEx)
 			{
@@ -287,6 +297,26 @@ namespace NorreMex.App.HPTools
 				Directory.CreateDirectory (sb.ToString ());
 			}
 			return sb;
+		}
+
+		/// <summary>
+		/// A storage file may name only the persisted classes of the program and the framework's
+		/// plain value, collection and culture types; any other class in it is not built.
+		/// </summary>
+		private class StorageBinder : SerializationBinder
+		{
+			public override Type BindToType (string assemblyName, string typeName)
+			{
+				Type type = Type.GetType (typeName + ", " + assemblyName, true);
+				bool plain = Array.IndexOf (new string[] { "System", "System.Collections", "System.Collections.Specialized", "System.Globalization" }, type.Namespace) != -1
+					&& !typeof (Delegate).IsAssignableFrom (type) && type.FullName != "System.DelegateSerializationHolder";
+
+				if (!plain && !typeof (IObjectPersistence).IsAssignableFrom (type))
+				{
+					throw new SerializationException ("Persistance: " + typeName + " is not a stored type.");
+				}
+				return type;
+			}
 		}
 	}
 }

@@ -65,7 +65,11 @@ namespace NorreMex.App.HPTools
 		#region IDisposable Members		
 		private void Cleanup ()
 		{
-			_timer.Dispose ();
+			// The timer is made by the tracker thread, which may not have got that far.
+			if (_timerInitialized)
+			{
+				_timer.Dispose ();
+			}
 			_printJobSearch.Dispose ();
 		}
 
@@ -106,6 +110,11 @@ namespace NorreMex.App.HPTools
 
 		private void RetrievePrintJobs (object state)
 		{
+			// A poll still under way holds the searcher; this one is skipped.
+			if (!Monitor.TryEnter (_printJobSearch))
+			{
+				return;
+			}
 			UpdateLastTimeAccessed();
 
 			//skip the enumeration during the configured delay window
@@ -135,9 +144,12 @@ namespace NorreMex.App.HPTools
 			}
 
 			System.GC.Collect();
+			Monitor.Exit (_printJobSearch);
 		}
 
 		public void Dispose()
-		{}
+		{
+			StopListening ();
+		}
 	}
 }

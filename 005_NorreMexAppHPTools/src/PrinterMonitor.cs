@@ -89,7 +89,11 @@ namespace NorreMex.App.HPTools
 		#region IDisposable Members		
 		private void Cleanup ()
 		{
-			_timer.Dispose ();
+			// The timer is made by the tracker thread, which may not have got that far.
+			if (_timerInitialized)
+			{
+				_timer.Dispose ();
+			}
 			_printerList = null;
 			_printerSearch.Dispose ();
 		}
@@ -123,10 +127,11 @@ namespace NorreMex.App.HPTools
 		{
 			try
 			{
+				// The printers are kept in the list, so a Remove event can hand them on; they are
+				// not disposed here.
 				foreach(ManagementObject printer in _printerSearch.Get())
 				{
 					_printerList.Add(printer["Name"],printer);
-					printer.Dispose();
 				}
 			}
 			catch (Exception e)
@@ -151,6 +156,11 @@ namespace NorreMex.App.HPTools
 			DeviceEnumAction action;
 			System.Collections.Hashtable discoveredPrinters = null;
 
+			// A poll still under way holds the searcher; this one is skipped.
+			if (!Monitor.TryEnter (_printerSearch))
+			{
+				return;
+			}
 
 			UpdateLastTimeAccessed ();
 
@@ -173,6 +183,8 @@ namespace NorreMex.App.HPTools
 						if (action.Equals (DeviceEnumAction.NoChange))
 						{
 							discoveredPrinters.Add (printer["Name"],true);
+							// Only a printer already in the list is done with; a new one is kept.
+							printer.Dispose();
 						}
 						else
 						{
@@ -182,8 +194,6 @@ namespace NorreMex.App.HPTools
 							if (PrinterChange != null)
 								PrinterChange (this, e);
 						}
-
-						printer.Dispose();
 					}
 
 					CompareDeleteList (discoveredPrinters);
@@ -197,6 +207,7 @@ namespace NorreMex.App.HPTools
 
 			discoveredPrinters = null;	
 			System.GC.Collect();
+			Monitor.Exit (_printerSearch);
 		}
 		private DeviceEnumAction CompareAddList(ManagementObject printer)
 		{
@@ -245,7 +256,9 @@ namespace NorreMex.App.HPTools
 	
 
 		public void Dispose()
-		{}
+		{
+			StopListening ();
+		}
 	}
 
 

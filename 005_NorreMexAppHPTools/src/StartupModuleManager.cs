@@ -78,10 +78,10 @@ namespace NorreMex.App.HPTools{
                         theModule.ModifyRunningModule(args);
                     } else if ((appInitModule.ShutdownCmdLine != null) && 
                         appInitModule.ShutdownCmdLine.Equals(param)){
-                        //Shutdown appInitModule module
-                        Hashtable dependencyModules = ProcessDependencyList(appInitModule.DependencyList);
-                        Module theModule = GetModule(appInitModule, dependencyModules);
-                        if(theModule.Status == ModuleStatus.Running){
+                        //Shutdown appInitModule module; a module never started is not in the table,
+                        //and no dependency is started for a shutdown.
+                        Module theModule = (Module) _modules[appInitModule.name];
+                        if(theModule != null && theModule.Status == ModuleStatus.Running){
                             theModule.ShutDownModule();
                         }
                     }
@@ -209,12 +209,14 @@ namespace NorreMex.App.HPTools{
                         Module theModule = (Module)_modules[dependency];
                         AppInitModule theAppInitModule = GetAppInitModule(dependency);
 
-                        if (theModule.Status == ModuleStatus.Stopped){
+                        // A stopped module that AppInit.xml no longer lists cannot be started; it
+                        // is handed on as null.
+                        if (theModule.Status == ModuleStatus.Stopped && theAppInitModule != null){
                             theModule.InitModule(theAppInitModule);
                         }
                         // Adding a name twice throws, so duplicate entries in one dependency list
                         // fail here.
-                        dependencyModules.Add(theAppInitModule.name, theModule.StartupModule);
+                        dependencyModules.Add(dependency, theModule.StartupModule);
                     } else {
                         //It doesn't exist in this dependency set.  See if it exit with the next level
                         //of dependency.  

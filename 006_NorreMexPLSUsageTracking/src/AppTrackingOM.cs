@@ -116,7 +116,8 @@ namespace NorreMex.PLS.UsageTracking {
           {
               DebugOutput.WriteLine("AppTracking::info_apptracking has been recieved from the device", 1);
 
-              AppTrackingDefinition[] aAppTraking = appTrackingPage.AppTracking;
+              // A page with no tracking entries holds no array.
+              AppTrackingDefinition[] aAppTraking = appTrackingPage.AppTracking ?? new AppTrackingDefinition[0];
 
               foreach (AppTrackingDefinition appTracking in aAppTraking)
               {

@@ -48,8 +48,16 @@ namespace NorreMex.PLS.UsageTracking
 
         ~TrackerProxiesCollection()
 		{
-			// Serial numbers are also written when the object is finalized.
-			Close();
+			// Serial numbers are also written when the object is finalized; a failure is only
+			// logged, since an exception thrown from a finalizer ends the process.
+			try
+			{
+				Close();
+			}
+			catch(Exception ex)
+			{
+				HPDebug.DebugOutput.WriteLine("Unable to persist data when finalized.  Exception - {0}", DebugLevels.DBG_LEVEL_WARN, ex.Message);
+			}
 		}
 
         #endregion
@@ -267,23 +275,27 @@ namespace NorreMex.PLS.UsageTracking
 		/// </summary>
 		public void ClearAllInactiveTrackers()
 		{
-			//We can delete them all, since they are all inactive now.
+			//We delete the inactive ones; active trackers stay.
 			TrackerProxy tp = null;
+			int index = 0;
 
-			// Each pass inspects index 0, because removing a tracker shifts the next one into that
-			// slot.
-			while (this._trackers.Count > 0)
+			// Removing a tracker shifts the next one into its slot; an active one is stepped over.
+			while (index < this._trackers.Count)
 			{
-				tp = (TrackerProxy) this._trackers[0];
+				tp = (TrackerProxy) this._trackers[index];
 
 				if (!tp.Active)
 				{
 					this.Remove(tp);
 				}
+				else
+				{
+					index++;
+				}
 			}
 
-			// Remove lowers the count once per removed tracker, so after the list is emptied it is
-			// reset to zero outright.
+			// Remove lowers the count once per removed inactive tracker, so once they are gone it
+			// is reset to zero outright.
 			if (0 != this._numInactives)
 			{
 				HPDebug.DebugOutput.WriteLine("_numInactives out of sync!.  Set to 0 anyway.", DebugLevels.DBG_LEVEL_INFORM);
@@ -298,8 +310,12 @@ namespace NorreMex.PLS.UsageTracking
 		{
 			lock(this)
 			{
+				// Only an inactive tracker that is in the list counts as outstanding.
+				if (this._trackers.Contains(tracker) && !tracker.Active)
+				{
+					this._numInactives--;
+				}
 				this._trackers.Remove(tracker);
-				this._numInactives--;
 			}
 		}
 

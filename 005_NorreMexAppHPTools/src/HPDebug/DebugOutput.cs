@@ -12,7 +12,8 @@ namespace NorreMex.App.HPTools.HPDebug {
         private static int m_debugLevel;
         private static string[] m_debugMethods;
         private static string[] m_debugClasses;
-        private static bool m_debugOff;
+        // Off until a DebugOutput instance has read the preferences and made the writers.
+        private static bool m_debugOff = true;
 
         // Lower is more important: a message is written when its level is at or below DebugLevel.
         public const int DEBUG_LEVEL_ALWAYS = 1;
@@ -75,8 +76,7 @@ namespace NorreMex.App.HPTools.HPDebug {
                 // Lower levels are more important: a message is written when its level is at or
                 // below the configured level.
                 if (level <= m_debugLevel) {
-                    // m_debugOutput is only set when writers were created; if debugging stays on
-                    // without them, this loop throws.
+                    // m_debugOutput is set whenever debugging is on.
                     for (int i = 0; i < m_debugOutput.Length; i++) {
                         m_debugOutput[i].WriteLine(); 
                     }

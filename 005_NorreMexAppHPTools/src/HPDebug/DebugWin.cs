@@ -248,6 +248,7 @@ namespace NorreMex.App.HPTools.HPDebug {
                     }//if
                 }//if
             }//if
+            dlg.Dispose();
         }//SaveButton_MouseDown()
 	
 
