@@ -202,6 +202,8 @@ namespace HPTools.Tests
         public void ZeroPollingRateCancelsThePollAndANegativeOneThrows()
         {
             DeviceEnumList list = Start();
+            // The monitor's thread makes the timer after its first listing; the rate is set after that.
+            Thread.Sleep(500);
             list.EnumPollingRate = 200;
             list.EnumPollingRate = 0;
             _root.AddPrinter("Desk", "Mono Laser 100", "USB001");
