@@ -121,16 +121,16 @@ namespace NorreMex.App.ElteLin
 				// if the port name contains "WSD" we should look for the IP address using the
 				// WSD API
 				if ((_portName != null) && _portName.StartsWith("WSD-")) {
-					HPDebug.WriteLine("DiscoverDevice.Discover() WSD port using IP addr: {0}", 1, oldHostname );
+					HPDebug.WriteLine("DiscoverDevice.Discover() WSD port using IP addr: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, oldHostname );
 					string ipAddress = string.Empty;
 					GetWsdIpAddr(_portName, ref ipAddress);
 					if ((ipAddress != null) && (!ipAddress.Equals(string.Empty))) {
 						_theDevice.SetAddress = ipAddress;
-						HPDebug.WriteLine( "DiscoverDevice.Discover() WSD port using IP addr: {0}", 1, ipAddress);
+						HPDebug.WriteLine( "DiscoverDevice.Discover() WSD port using IP addr: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, ipAddress);
 						return true;
 					}
 				} else {
-					HPDebug.WriteLine("DiscoverDevice.Discover() trying IP addr: {0}", 1, oldHostname );
+					HPDebug.WriteLine("DiscoverDevice.Discover() trying IP addr: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, oldHostname );
 					// The current address is tried first, so a device that has not moved needs no
 					// further probing.
 					if( !DidDeviceConnect() )
@@ -139,11 +139,11 @@ namespace NorreMex.App.ElteLin
 						{
 							if( !address.Equals( string.Empty ) )
 							{
-								HPDebug.WriteLine("DiscoverDevice.Discover() trying IP addr: {0}", 1, address );
+								HPDebug.WriteLine("DiscoverDevice.Discover() trying IP addr: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, address );
 								_theDevice.SetAddress = address;
 								if( DidDeviceConnect() )
 								{
-									HPDebug.WriteLine("DiscoverDevice.Discover() using IP addr: {0}", 1, address );
+									HPDebug.WriteLine("DiscoverDevice.Discover() using IP addr: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, address );
 									return true;
 								}
 							}
@@ -155,10 +155,10 @@ namespace NorreMex.App.ElteLin
 								if( !ipv6Address.Equals( string.Empty ) )
 								{
 									_theDevice.SetAddress = ipv6Address;
-									HPDebug.WriteLine("DiscoverDevice.Discover() trying IP addr: {0}", 1, ipv6Address );
+									HPDebug.WriteLine("DiscoverDevice.Discover() trying IP addr: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, ipv6Address );
 									if( DidDeviceConnect() )
 									{
-										HPDebug.WriteLine("DiscoverDevice.Discover() using IP addr: {0}", 1, ipv6Address );
+										HPDebug.WriteLine("DiscoverDevice.Discover() using IP addr: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, ipv6Address );
 										// The working IPv6 set is stored on the model information,
 										// so a later run can retry it as the persisted list.
 										_theDevice.ModelInformation.IPv6Addresses = _ipv6Addresses;
@@ -177,11 +177,11 @@ namespace NorreMex.App.ElteLin
 								if( !ipv6Address.Equals( string.Empty ) )
 								{
 
-									HPDebug.WriteLine("DiscoverDevice.Discover() trying persisted IP addr: {0}", 1, ipv6Address );
+									HPDebug.WriteLine("DiscoverDevice.Discover() trying persisted IP addr: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, ipv6Address );
 									_theDevice.SetAddress = ipv6Address;
 									if( DidDeviceConnect() )
 									{
-										HPDebug.WriteLine("DiscoverDevice.Discover() using persisted IP addr: {0}", 1, ipv6Address );
+										HPDebug.WriteLine("DiscoverDevice.Discover() using persisted IP addr: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, ipv6Address );
 										return true;
 									}
 								}
@@ -194,10 +194,10 @@ namespace NorreMex.App.ElteLin
 							if( IsDeviceIPv4 )
 							{
 								_theDevice.SetAddress = IPv4Address;
-								HPDebug.WriteLine( "DiscoverDevice.Discover() trying IPv4 addr discovered from MAC address: {0}", 1, IPv4Address );
+								HPDebug.WriteLine( "DiscoverDevice.Discover() trying IPv4 addr discovered from MAC address: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, IPv4Address );
 								if( DidDeviceConnect() )
 								{
-									HPDebug.WriteLine("DiscoverDevice.Discover() using IPv4 addr discovered from MAC address: {0}", 1, IPv4Address );
+									HPDebug.WriteLine("DiscoverDevice.Discover() using IPv4 addr discovered from MAC address: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, IPv4Address );
 									return true;
 								}
 							}
@@ -208,10 +208,10 @@ namespace NorreMex.App.ElteLin
 									if( !ipv6Address.Equals( string.Empty ) )
 									{
 										_theDevice.SetAddress = ipv6Address;
-										HPDebug.WriteLine( "DiscoverDevice.Discover() trying IPv6 addr discovered from MAC address: {0}", 1, ipv6Address );
+										HPDebug.WriteLine( "DiscoverDevice.Discover() trying IPv6 addr discovered from MAC address: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, ipv6Address );
 										if( DidDeviceConnect() )
 										{
-											HPDebug.WriteLine("DiscoverDevice.Discover() using IPv6 addr discovered from MAC address: {0}", 1, ipv6Address );
+											HPDebug.WriteLine("DiscoverDevice.Discover() using IPv6 addr discovered from MAC address: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, ipv6Address );
 											_theDevice.ModelInformation.IPv6Addresses = IPv6Addresses;
 											return true;
 										}
@@ -221,24 +221,24 @@ namespace NorreMex.App.ElteLin
 						}
 						else
 						{
-							HPDebug.WriteLine("DiscoverDevice.Discover() Discover FAILED: {0}", 1, _macAddress);
+							HPDebug.WriteLine("DiscoverDevice.Discover() Discover FAILED: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, _macAddress);
 						}
 					}
 				}
 
-				HPDebug.WriteLine("DiscoverDevice.Discover() using IP addr: {0}", 1, oldHostname);
+				HPDebug.WriteLine("DiscoverDevice.Discover() using IP addr: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, oldHostname);
 				// Every path that finds no device ends here, leaving the device on the address it
 				// had before the call.
 				_theDevice.SetAddress = oldHostname;
 			}
 			else if( _connectionType.Equals( "FILE" ) )
 			{
-				HPDebug.WriteLine( "DiscoverDevice.Discover() using FILE", 1 );
+				HPDebug.WriteLine( "DiscoverDevice.Discover() using FILE", HPDebug.DEBUG_LEVEL_ALWAYS );
 				return false;
 			}
 			else
 			{
-				HPDebug.WriteLine( "DiscoverDevice.Discover() connection: {0}", 1, _connectionType );
+				HPDebug.WriteLine( "DiscoverDevice.Discover() connection: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, _connectionType );
 				return true;
 			}
 			return false;
@@ -271,14 +271,14 @@ namespace NorreMex.App.ElteLin
 			}
 			if( ( err != null ) && err.Equals( "904" ) )
 			{
-				HPDebug.WriteLine("DiscoverDevice.DidDeviceConnect() could not connect to device: {0}", 1, _theDevice.Address);
+				HPDebug.WriteLine("DiscoverDevice.DidDeviceConnect() could not connect to device: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, _theDevice.Address);
 				return false;
 			}
 			// An empty stored MAC cannot be compared, so any device that answers is accepted. A
 			// null MAC still falls through and fails the match below.
 			if (_macAddress != null && ((_macAddress.Equals("")) || (_macAddress.Equals(string.Empty)))) 
 			{
-				HPDebug.WriteLine("DiscoverDevice.DidDeviceConnect() MAC addresses match: {0}", 1, _theDevice.Address);
+				HPDebug.WriteLine("DiscoverDevice.DidDeviceConnect() MAC addresses match: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, _theDevice.Address);
 				return true;
 			}
 			if ((productInfo != null) &&
@@ -286,12 +286,12 @@ namespace NorreMex.App.ElteLin
 				(string.Compare(ConvertMacAddress(_macAddress), 
 				ConvertMacAddress(productInfo.HardwareAddress), true) == 0))
 			{
-				HPDebug.WriteLine("DiscoverDevice.DidDeviceConnect() MAC addresses match: {0}", 1, _theDevice.Address);
+				HPDebug.WriteLine("DiscoverDevice.DidDeviceConnect() MAC addresses match: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, _theDevice.Address);
 				return true;
 			}
 			else
 			{
-				HPDebug.WriteLine("DiscoverDevice.DidDeviceConnect() MAC addresses did NOT match: {0}", 1, _theDevice.Address);
+				HPDebug.WriteLine("DiscoverDevice.DidDeviceConnect() MAC addresses did NOT match: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, _theDevice.Address);
 				return false;
 			}
 		}
@@ -338,11 +338,11 @@ namespace NorreMex.App.ElteLin
 
 				if( sdiErr == SDIERR.SDI_SUCCESS )
 				{
-					HPDebug.WriteLine( "DiscoverDevice.Discover(macAddress) discover succeeded: {0}", 1, macAddress );
+					HPDebug.WriteLine( "DiscoverDevice.Discover(macAddress) discover succeeded: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, macAddress );
 					SDI_getNumDiscoveredDevices( out devCnt );
 					if ( devCnt == 1 )
 					{
-						HPDebug.WriteLine( "DiscoverDevice.Discover(macAddress) 1 device", 1 );
+						HPDebug.WriteLine( "DiscoverDevice.Discover(macAddress) 1 device", HPDebug.DEBUG_LEVEL_ALWAYS );
 						// The first call passes no buffer and only asks for the size needed. The
 						// second call below fills a buffer of that size.
 						sdiErr = SDI_getIPv6Addresses(0, null, (uint)0, out numAddresses, out sizeCopiedNeeded);
@@ -367,11 +367,11 @@ namespace NorreMex.App.ElteLin
 									retVal = true;
 								}
 
-								HPDebug.WriteLine( "DiscoverDevice.Discover(macAddress) IPv4 address: {0} for MAC address {1}", 1, _ipv4Address, macAddress );
+								HPDebug.WriteLine( "DiscoverDevice.Discover(macAddress) IPv4 address: {0} for MAC address {1}", HPDebug.DEBUG_LEVEL_ALWAYS, _ipv4Address, macAddress );
 							}
 							else
 							{
-								HPDebug.WriteLine( "DiscoverDevice.Discover(macAddress) no IPv4 or IPv6 addresses: {0}", 1, macAddress );
+								HPDebug.WriteLine( "DiscoverDevice.Discover(macAddress) no IPv4 or IPv6 addresses: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, macAddress );
 							}
 						}
 						else
@@ -394,22 +394,22 @@ namespace NorreMex.App.ElteLin
 								}
 							}
 
-							HPDebug.WriteLine( "DiscoverDevice.Discover(macAddress) IPv6 addresses: {0} for MAC address {1}", 1, ips.ToString(), macAddress );
+							HPDebug.WriteLine( "DiscoverDevice.Discover(macAddress) IPv6 addresses: {0} for MAC address {1}", HPDebug.DEBUG_LEVEL_ALWAYS, ips.ToString(), macAddress );
 						}
 					}
 					else
 					{
-						HPDebug.WriteLine( "DiscoverDevice.Discover(macAddress) num devices: {0}", 1, devCnt.ToString() );
+						HPDebug.WriteLine( "DiscoverDevice.Discover(macAddress) num devices: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, devCnt.ToString() );
 					}
 				}
 				else
 				{
-					HPDebug.WriteLine( "DiscoverDevice.Discover(macAddress) discover FAILED: {0}", 1, macAddress );
+					HPDebug.WriteLine( "DiscoverDevice.Discover(macAddress) discover FAILED: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, macAddress );
 				}
 			}
 			catch( System.Exception err )
 			{
-				HPDebug.WriteLine( "DiscoverDevice.Discover() exception: {0}", 1, err.Message );
+				HPDebug.WriteLine( "DiscoverDevice.Discover() exception: {0}", HPDebug.DEBUG_LEVEL_ALWAYS, err.Message );
 			}
 			return retVal;
 		}

@@ -44,7 +44,7 @@ namespace NorreMex.App.HPTools {
             }//try
             catch(System.ComponentModel.Win32Exception e) {
                 DebugOutput.WriteLine("Error trying to launch browser from help URL - {0}", 
-                    2, e.Message);
+                    DebugOutput.DEBUG_LEVEL_MINIMAL, e.Message);
             }
         }//LaunchDefaultBrowser
     }//class OSUtils

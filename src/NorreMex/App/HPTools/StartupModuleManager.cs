@@ -146,7 +146,7 @@ namespace NorreMex.App.HPTools{
                     object theObj = serializer.Deserialize(reader);
                     return theObj;
                 } catch(Exception e) {
-                    DebugOutput.WriteLine("---> Device.DynamicObj:  Error: " + e.Message, 1);
+                    DebugOutput.WriteLine("---> Device.DynamicObj:  Error: " + e.Message, DebugOutput.DEBUG_LEVEL_ALWAYS);
                     // Rethrowing with throw e resets the stack trace to this getter.
                     throw e;
                 } finally {

@@ -106,7 +106,7 @@ namespace NorreMex.PLS.UsageTracking {
       /// <returns/> 
       public AppTracking( ClientDevice device )
       {
-          DebugOutput.WriteLine("AppTracking::AppTracking() >> ", 1);
+          DebugOutput.WriteLine("AppTracking::AppTracking() >> ", DebugOutput.DEBUG_LEVEL_ALWAYS);
 
           string reason = null;
           DynamicData dynamicData = (DynamicData)device["DynamicDeviceXML"];
@@ -114,7 +114,7 @@ namespace NorreMex.PLS.UsageTracking {
 
           if (reason == null)
           {
-              DebugOutput.WriteLine("AppTracking::info_apptracking has been recieved from the device", 1);
+              DebugOutput.WriteLine("AppTracking::info_apptracking has been recieved from the device", DebugOutput.DEBUG_LEVEL_ALWAYS);
 
               // A page with no tracking entries holds no array.
               AppTrackingDefinition[] aAppTraking = appTrackingPage.AppTracking ?? new AppTrackingDefinition[0];
@@ -134,7 +134,7 @@ namespace NorreMex.PLS.UsageTracking {
               }
           }
 
-          DebugOutput.WriteLine("AppTracking::AppTracking() << ", 1);
+          DebugOutput.WriteLine("AppTracking::AppTracking() << ", DebugOutput.DEBUG_LEVEL_ALWAYS);
       }
     }
 }

@@ -55,7 +55,7 @@ namespace NorreMex.PLS.UsageTracking
                     // Trim assumes the query returned a string; a null result throws and is caught
                     // below, yielding null.
                     retval = retstr.Trim();
-                    DebugOutput.WriteLine("Retrieved \"{0}\" from {1}:{2}", 4, retval, document, xpath);
+                    DebugOutput.WriteLine("Retrieved \"{0}\" from {1}:{2}", DebugOutput.DEBUG_LEVEL_VERBOSE, retval, document, xpath);
                 }
             }
             catch (Exception e)

@@ -108,7 +108,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 				else
 				{
 					// go get the enumerated list.
-					HPDebug.DebugOutput.WriteLine("DeviceEnumerator.Enumerate(): Getting device list from PrinterEnumeration", 4);
+					HPDebug.DebugOutput.WriteLine("DeviceEnumerator.Enumerate(): Getting device list from PrinterEnumeration", HPDebug.DebugOutput.DEBUG_LEVEL_VERBOSE);
 					PRINTER_INFO[] printers = PrinterEnumeration.PrinterList;
 
 					if (printers != null)
@@ -506,7 +506,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 			{
 				HPDebug.DebugOutput.WriteLine("DeviceEnumerator, GetDynamicPortValues(): " +
 					"Could not open HKLM\\System\\CurrentControlSet\\Control\\Print\\Monitors\\HP Standard TCP/IP Port\\Ports\\{0}",
-					5, portName);
+					HPDebug.DebugOutput.DEBUG_LEVEL_GREATEST, portName);
 				
 				regKey = Registry.LocalMachine.OpenSubKey("System\\CurrentControlSet\\Control\\Print\\Monitors\\Standard TCP/IP Port\\Ports\\" + portName);
 	
@@ -514,7 +514,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 				{
 					HPDebug.DebugOutput.WriteLine("DeviceEnumerator, GetDynamicPortValues(): " +
 						"Could not open HKLM\\System\\CurrentControlSet\\Control\\Print\\Monitors\\Standard TCP/IP Port\\Ports\\{0}",
-						5, portName);
+						HPDebug.DebugOutput.DEBUG_LEVEL_GREATEST, portName);
 				}
 			}
 
@@ -526,7 +526,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 				if(registryValue != null && !registryValue.Equals(string.Empty))
 				{
 					HPDebug.DebugOutput.WriteLine("DeviceEnumerator, GetDynamicPortValues(): HostName = {0}",
-						5, registryValue);
+						HPDebug.DebugOutput.DEBUG_LEVEL_GREATEST, registryValue);
 					resolvedPortName = registryValue;
 					addresses.Add(registryValue);
 				}
@@ -535,7 +535,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 				if(registryValue != null && !registryValue.Equals(string.Empty))
 				{
 					HPDebug.DebugOutput.WriteLine("DeviceEnumerator, GetDynamicPortValues(): IPAddress = {0}",
-						5, registryValue);
+						HPDebug.DebugOutput.DEBUG_LEVEL_GREATEST, registryValue);
 					resolvedPortName = registryValue;
 					addresses.Add(registryValue);
 				}
@@ -544,7 +544,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 				// null, and the cast throws, leaving the key open.
 				resolvedPortNum = (int)regKey.GetValue("PortNumber");
 				HPDebug.DebugOutput.WriteLine("DeviceEnumerator, GetDynamicPortValues(): PortNumber = {0}",
-					5, resolvedPortNum);
+					HPDebug.DebugOutput.DEBUG_LEVEL_GREATEST, resolvedPortNum);
 				resolvedPortType = "NETWORK";
 
 				regKey.Close();

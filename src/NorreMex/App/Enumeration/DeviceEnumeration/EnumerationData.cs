@@ -79,7 +79,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 		{
 			if(clientAddress == null)
 			{
-				HPDebug.DebugOutput.WriteLine("clientAddress is null", 1);
+				HPDebug.DebugOutput.WriteLine("clientAddress is null", HPDebug.DebugOutput.DEBUG_LEVEL_ALWAYS);
 
 				return null;
 			}
@@ -102,7 +102,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 			if(client != null)
 				client.Enumerate(null);
 			else
-				HPDebug.DebugOutput.WriteLine("The client is null!", 1);
+				HPDebug.DebugOutput.WriteLine("The client is null!", HPDebug.DebugOutput.DEBUG_LEVEL_ALWAYS);
 
 			return client;
 		}
@@ -165,7 +165,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 			}
 			catch(Exception exception)
 			{
-				HPDebug.DebugOutput.WriteLine("EnumerationData.GetEnumDataFromFile(), exception: " + exception.Message, 1);
+				HPDebug.DebugOutput.WriteLine("EnumerationData.GetEnumDataFromFile(), exception: " + exception.Message, HPDebug.DebugOutput.DEBUG_LEVEL_ALWAYS);
 				// The exception is rethrown after logging, and the finally block still closes the
 				// reader.
 				throw exception;
@@ -191,7 +191,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 			}
 			catch(Exception exception)
 			{
-				HPDebug.DebugOutput.WriteLine("EnumerationData.GetEnumStreamFromFile(), exception: " + exception.Message, 1);
+				HPDebug.DebugOutput.WriteLine("EnumerationData.GetEnumStreamFromFile(), exception: " + exception.Message, HPDebug.DebugOutput.DEBUG_LEVEL_ALWAYS);
 			}
 
 			return sr;

@@ -204,7 +204,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
             }
             catch (Exception e)
             {
-                DebugOutput.WriteLine("ManagementEventWatcher exception: {0}", 1,
+                DebugOutput.WriteLine("ManagementEventWatcher exception: {0}", DebugOutput.DEBUG_LEVEL_ALWAYS,
                     e.Message);
             }
 

@@ -147,7 +147,7 @@ namespace NorreMex.App.HPTools.HPDebug {
 
                     // Errors go to the debug outputs, which may include this log file and re-enter
                     // WriteData on the same thread.
-                    DebugOutput.WriteLine("--> DebugLogFile, msg(): " + e.ToString(), 1);
+                    DebugOutput.WriteLine("--> DebugLogFile, msg(): " + e.ToString(), DebugOutput.DEBUG_LEVEL_ALWAYS);
                 } finally {
                     FI = null;
                 }
