@@ -22,21 +22,14 @@ namespace NorreMex.App.ElteLin
 			// The subtraction is done in int arithmetic, so the age stays correct when TickCount
 			// wraps past int.MaxValue, for spans up to about 24.8 days.
 			int currAge = Environment.TickCount - m_lastAccess;
-			bool isExpired = false;
 			// The age counts as expired once it reaches maxAge, so a maxAge of zero or less is
 			// always expired.
-			if( maxAge <= currAge )
-			{
-				isExpired = true;
-			}
-
-			return isExpired;
+			return maxAge <= currAge;
 		}
 
 		public int GetAge()
 		{
-			int currAge = Environment.TickCount - m_lastAccess;
-			return currAge;
+			return Environment.TickCount - m_lastAccess;
 		}
 	}
 }

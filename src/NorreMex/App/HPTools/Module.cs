@@ -179,7 +179,7 @@ namespace NorreMex.App.HPTools{
                 if (Environment.OSVersion.Platform == PlatformID.Win32NT){
                     // Passing the configured minimum and maximum asks Windows to trim the working
                     // set; failures are only logged at level 3.
-                    SetProcessWorkingSetSize((Process.GetCurrentProcess()).Handle, minWorkingSet, maxWorkingSet);
+                    SetProcessWorkingSetSize(Process.GetCurrentProcess().Handle, minWorkingSet, maxWorkingSet);
                 }
             } catch(Exception e){
                 DebugOutput.WriteLine("FrameworkUIForm.RefreshMemory(): {0}", 

@@ -43,7 +43,7 @@ namespace NorreMex.App.HPTools
 
 		public void GetObjectData (SerializationInfo info, StreamingContext context)
 		{
-			info.AddValue ("Version", (object)Version);
+			info.AddValue ("Version", Version);
 			info.AddValue ("ArrayList", new ArrayList (this));
 		}
 

@@ -34,13 +34,13 @@ namespace NorreMex.App.HPTools
 		{
 			get
 			{
-				return (_version);
+				return _version;
 			}
 		}
 
 		public override void GetObjectData (SerializationInfo info, StreamingContext context)
 		{
-			info.AddValue ("PersistedVersion", (object)Version);
+			info.AddValue ("PersistedVersion", Version);
 			base.GetObjectData (info, context);
 		}
 	}

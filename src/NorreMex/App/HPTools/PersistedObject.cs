@@ -19,7 +19,7 @@ namespace NorreMex.App.HPTools
 		{
 			get
 			{
-				return (object) m_persist[key];
+				return m_persist[key];
 			}
 			set
 			{

@@ -62,7 +62,7 @@ namespace NorreMex.App.HPTools
 
 		public void GetObjectData (SerializationInfo info, StreamingContext context)
 		{
-			info.AddValue ("Version", (object)Version);
+			info.AddValue ("Version", Version);
 			info.AddValue ("StringValue", _str);
 		}
 	}

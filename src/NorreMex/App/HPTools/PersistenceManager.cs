@@ -174,7 +174,7 @@ namespace NorreMex.App.HPTools
 				}
 
 				reader = new FileStream (sb.ToString (), FileMode.Open, FileAccess.Read, FileShare.Read);
-				if ((reader as Stream) != null)
+				if (reader != null)
 				{
 					if (reader.CanRead)
 					{
@@ -198,7 +198,7 @@ namespace NorreMex.App.HPTools
 			}
 			finally
 			{
-				if ((reader as Stream) != null)
+				if (reader != null)
 				{
 					reader.Close ();
 				}
@@ -252,7 +252,7 @@ namespace NorreMex.App.HPTools
 				}
 
 				writer = new FileStream (sb.ToString (), FileMode.Create, FileAccess.Write, FileShare.None);
-				if ((writer as Stream) != null)
+				if (writer != null)
 				{
 					soapformatter.Serialize (writer, obj);
 				}
@@ -267,7 +267,7 @@ namespace NorreMex.App.HPTools
 			}
 			finally
 			{
-				if ((writer as Stream) != null)
+				if (writer != null)
 				{
 					writer.Close ();
 				}

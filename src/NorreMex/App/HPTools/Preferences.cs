@@ -94,7 +94,7 @@ namespace NorreMex.App.HPTools
 				{
 					throw new System.NullReferenceException ("---> Preferences.DynXmlType: Dynamic XML Type is null.");
 				}
-				return (m_dynXmlType);
+				return m_dynXmlType;
 			}
 			set
 			{
@@ -114,8 +114,7 @@ namespace NorreMex.App.HPTools
 				try
 				{
 					XmlSerializer xser = new XmlSerializer (DynXmlType);
-					object tmpMan = xser.Deserialize (xr);
-					return tmpMan;
+					return xser.Deserialize (xr);
 				}catch (Exception e)
 				{
 					HPDebug.DebugOutput.WriteLine ("---> Preferences.DynamicObj:  Error: " + e.Message, (int) HPDebug.HPLevels.HPLevelError);
@@ -241,9 +240,7 @@ namespace NorreMex.App.HPTools
 				val = int.Parse (manValue.Value);
 			}else if (manValue.dataType.Equals ("intPtr"))
 			{
-				int temp = int.Parse (manValue.Value);
-				IntPtr ptr = new IntPtr (temp);
-				val = ptr;
+				val = new IntPtr (int.Parse (manValue.Value));
 			}else if (manValue.dataType.Equals ("short"))
 			{
 				val = short.Parse (manValue.Value);
@@ -265,7 +262,7 @@ namespace NorreMex.App.HPTools
 		/// </summary>
 		protected static void SetViewList ()
 		{
-			m_viewList = (Manifest.ViewList as string []);
+			m_viewList = Manifest.ViewList;
 		}
 
 		/// <summary>
@@ -273,7 +270,7 @@ namespace NorreMex.App.HPTools
 		/// </summary>
 		protected static void SetDynXmlAssemblyName ()
 		{
-			ManifestDynamicAssemblies assemblies = (ManifestDynamicAssemblies) Manifest.DynamicAssemblies;
+			ManifestDynamicAssemblies assemblies = Manifest.DynamicAssemblies;
 			SetElement ("DynamicXmlAssembly", assemblies.DynamicXmlAssembly);
 		}
 
@@ -283,9 +280,9 @@ namespace NorreMex.App.HPTools
 		/// </summary>
 		protected static void SetDebugOptions ()
 		{
-			ManifestDebuggingDebugDefaults debugOptions = (ManifestDebuggingDebugDefaults) Manifest.Debugging.DebugDefaults;
-			ManifestDebuggingDebugMethods debugMethods  = (ManifestDebuggingDebugMethods) Manifest.Debugging.DebugMethods;
-			ManifestDebuggingDebugMethodsDebugMethod [] method = (ManifestDebuggingDebugMethodsDebugMethod []) debugMethods.DebugMethod;
+			ManifestDebuggingDebugDefaults debugOptions = Manifest.Debugging.DebugDefaults;
+			ManifestDebuggingDebugMethods debugMethods  = Manifest.Debugging.DebugMethods;
+			ManifestDebuggingDebugMethodsDebugMethod [] method = debugMethods.DebugMethod;
 
 			string [] debugLevels = debugOptions.Debug.Split (',');
 			int debugLevel = debugOptions.DebugLevel;
@@ -318,7 +315,7 @@ namespace NorreMex.App.HPTools
 		/// </summary>
 		protected static void OpenDebugOutputSources ()
 		{
-			DebugOutput dbgOut = new DebugOutput ("Debug Output");
+			new DebugOutput ("Debug Output");
 
 		}
 

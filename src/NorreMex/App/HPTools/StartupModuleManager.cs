@@ -143,8 +143,7 @@ namespace NorreMex.App.HPTools{
                 Stream reader = XmlStream;
                 try{
                     XmlSerializer serializer = new XmlSerializer(_xmlType);
-                    object theObj = serializer.Deserialize(reader);
-                    return theObj;
+                    return serializer.Deserialize(reader);
                 } catch(Exception e) {
                     DebugOutput.WriteLine("---> Device.DynamicObj:  Error: " + e.Message, DebugOutput.DEBUG_LEVEL_ALWAYS);
                     // Rethrowing with throw e resets the stack trace to this getter.

@@ -18,8 +18,7 @@ namespace NorreMex.App.ElteLin.AlsaRen
         /// </summary>
         public static long UpdateXMLData(string xmlFileName, string deviceAddress, StringBuilder xmlBuffer)
         {
-            long result = UtXMLDataClass.UpdateXMLData(xmlFileName, deviceAddress, (StringBuilder)xmlBuffer);
-            return result;
+            return UtXMLDataClass.UpdateXMLData(xmlFileName, deviceAddress, xmlBuffer);
         }
 
         /// <summary>
@@ -27,8 +26,7 @@ namespace NorreMex.App.ElteLin.AlsaRen
         /// </summary>
         public static long IsDeviceConnected(string deviceAddress)
         {
-            long result = UtXMLDataClass.IsDeviceConnected(deviceAddress);
-            return result;
+            return UtXMLDataClass.IsDeviceConnected(deviceAddress);
         }
     }
 }

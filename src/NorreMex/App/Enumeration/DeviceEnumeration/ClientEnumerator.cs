@@ -65,25 +65,14 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
         // modelFilter, if not NULL, indicates the value to filter on
         public Hashtable Enumerate(string modelFilter)
         {
-            string enumString = null;
-            StringBuilder buf = null;
-
             _clientDevs = Hashtable.Synchronized(new Hashtable());
     
-            enumString = EnumerationData.GetEnumeration(_clientName);
-            if (enumString != null)
-            {
-                buf = new StringBuilder(enumString);
-            }
-            else
-            {
-                buf = new StringBuilder();
-            }
+            string enumString = EnumerationData.GetEnumeration(_clientName);
 
             // Records are split at the marker text itself, so a '#' or any other character in a
             // field value stays in its record; without a marker the whole string stays one record,
             // which the loop below then skips.
-            string[] record = buf.ToString().Split(new string[] { DelimitString }, StringSplitOptions.None);
+            string[] record = (enumString ?? string.Empty).Split(new string[] { DelimitString }, StringSplitOptions.None);
             Hashtable devMap = new Hashtable();
 
 
@@ -306,11 +295,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
         /// <param name="theKey">name of current friendly name</param>
         /// <returns>Indication of duplicate friendly names</returns>
         protected bool IsDuplicateEntry( Hashtable theMap,  string theKey) {
-          if (theMap.ContainsKey( theKey )) {
-            return  true;
-          } // if
-
-          return false;
+          return theMap.ContainsKey( theKey );
         } // IsDuplicateEntry( .. )
 
 
@@ -329,12 +314,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
         //
         protected  bool ShouldReplace(ClientDevice theDev, string model, string isDefault)
         {
-            bool replace = false;
-            if (!model.Equals(UnknownModel) && isDefault.ToUpper().Equals("TRUE"))
-            {
-                replace = true;
-            }
-            return replace;
+            return !model.Equals(UnknownModel) && isDefault.ToUpper().Equals("TRUE");
         }  // ShouldReplace()
 
 
@@ -352,10 +332,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
         /// <returns></returns>
         protected  bool ShouldSupplement(ClientDevice theDev, string model, string printerName) 
         {
-            bool sup;
-
-            sup = model.Equals(theDev[ "$$ModelName$$" ]);
-            if (!sup) return false;
+            if (!model.Equals(theDev[ "$$ModelName$$" ])) return false;
 
             if (theDev.FriendlyNames.Contains( printerName )) return false;
 

@@ -17,7 +17,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 		public DevEnumEventArgs(string docPath) 
 		{
 			// The EnumerationData object is not kept in a field here.
-			EnumerationData ed = new EnumerationData(new Hashtable(), docPath);
+			new EnumerationData(new Hashtable(), docPath);
             _enumProcessor = new EnumerationProcessor();
 		}
 
@@ -30,48 +30,42 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 		/// <returns>The current client device list</returns>
 		public Hashtable Enumerate(Boolean refresh)
         {
-            Hashtable _devices = null;
+            Hashtable devices = null;
             // Locks on this object so an enumerate and a concurrent add, remove or update event do
             // not run through the processor at once.
             lock(this)
             {
-                try
+                // The action must be set before calling; an unset action leaves the result
+                // null.
+                if (_devAction == DeviceEnumAction.Enumerate)
                 {
-                    // The action must be set before calling; an unset action leaves the result
-                    // null.
-                    if (_devAction == DeviceEnumAction.Enumerate)
-                    {
-                        // The refresh flag decides whether the processor parses new data or
-                        // returns the enumerator already held.
-                        ClientEnumerator enumList = _enumProcessor.GetClientEnumerator(refresh);
-                        _devices = enumList.ClientDeviceList;
-                    }
-                    // Add a device
-                    else if (_devAction == DeviceEnumAction.Add)
-                    {
-                        // Add, remove and update all use the fields last set by
-                        // RetrieveDeviceInfo, so those fields must be filled first.
-                        _devices = _enumProcessor.AddDevice(_driverName, _friendlyName,
-                            _portName, _address, _addresses, _ipv6Addresses, _macAddress, _portNumber, _connectionType);
-                    }
-                    // Remove a device
-                    else if (_devAction == DeviceEnumAction.Remove)
-                    {
-                        _devices = _enumProcessor.RemoveDevice(_friendlyName, _portName);
-                    }
-                    // Update a device
-                    else if (_devAction == DeviceEnumAction.Update)
-                    {
-                        _devices = _enumProcessor.UpdateDevice(_portName, _address);
-                    }
+                    // The refresh flag decides whether the processor parses new data or
+                    // returns the enumerator already held.
+                    ClientEnumerator enumList = _enumProcessor.GetClientEnumerator(refresh);
+                    devices = enumList.ClientDeviceList;
                 }
-                finally
+                // Add a device
+                else if (_devAction == DeviceEnumAction.Add)
                 {
+                    // Add, remove and update all use the fields last set by
+                    // RetrieveDeviceInfo, so those fields must be filled first.
+                    devices = _enumProcessor.AddDevice(_driverName, _friendlyName,
+                        _portName, _address, _addresses, _ipv6Addresses, _macAddress, _portNumber, _connectionType);
+                }
+                // Remove a device
+                else if (_devAction == DeviceEnumAction.Remove)
+                {
+                    devices = _enumProcessor.RemoveDevice(_friendlyName, _portName);
+                }
+                // Update a device
+                else if (_devAction == DeviceEnumAction.Update)
+                {
+                    devices = _enumProcessor.UpdateDevice(_portName, _address);
                 }
             }
 		    // The table returned is owned by the client enumerator; callers see later changes made
 		    // to it.
-		    return _devices;
+		    return devices;
         }
       
 		/// <summary>

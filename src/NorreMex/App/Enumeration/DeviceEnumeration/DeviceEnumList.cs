@@ -148,7 +148,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
         {
             if (modules != null)
             {
-                this._fusManager = ((FUSManager)modules["FUS"]);
+                this._fusManager = (FUSManager)modules["FUS"];
                 if (_fusManager != null)
                 {
                     this._fusManager.Register(this);
@@ -291,12 +291,12 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
             {
                 foreach (ClientDevice dev in DeviceEnumList._devEnum.DeviceList.Values)
                 {
-                    DynamicData dd = (DynamicData)((dev["DynamicDeviceXML"]));
+                    DynamicData dd = (DynamicData)dev["DynamicDeviceXML"];
                     if (dd != null)
                     {
                         // Only devices that have a "DynamicDeviceXML" entry are switched; the rest
                         // are skipped.
-                        if (e.PollingState == true)
+                        if (e.PollingState)
                         {
                             dd.EnablePolling();
                         }

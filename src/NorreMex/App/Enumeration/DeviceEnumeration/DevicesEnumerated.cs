@@ -90,7 +90,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
                             {
                                 break;
                             }
-                            DebugOutput.WriteLine("--> " + key.ToString(), 
+                            DebugOutput.WriteLine("--> " + key, 
                                 DebugOutput.DEBUG_LEVEL_GREATEST);
                             dev = (ClientDevice)_devices[key];
                             if (dev.Addresses != null)

@@ -97,7 +97,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
             string enumText = m_devEnum[refresh];
             byte[] bytes = Encoding.UTF8.GetBytes(enumText.Length > 0 ? enumText : "ENUM DEVICE");
             MemoryStream ms = new MemoryStream(bytes);
-            StreamReader devInputStream = new System.IO.StreamReader(ms);
+            StreamReader devInputStream = new StreamReader(ms);
       
             // A cached enumerator is reused unless refresh is true; if parsing fails it stays null
             // and the next call tries again.

@@ -69,7 +69,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
                 // all.
                 Enum(this, _devEnumArgs);
             }
-            if (listenForEnumChanges == true)
+            if (listenForEnumChanges)
             {
                 RegisterForPrinterEvent();
             }
