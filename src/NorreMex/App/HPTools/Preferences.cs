@@ -284,12 +284,12 @@ namespace NorreMex.App.HPTools
 			ManifestDebuggingDebugMethods debugMethods  = Manifest.Debugging.DebugMethods;
 			ManifestDebuggingDebugMethodsDebugMethod [] method = debugMethods.DebugMethod;
 
-			string [] debugLevels = debugOptions.Debug.Split (',');
+			string [] debugMethodTypes = debugOptions.Debug.Split (',');
 			int debugLevel = debugOptions.DebugLevel;
-			string [] debugObjects = new string [debugLevels.Length];
+			string [] debugObjects = new string [debugMethodTypes.Length];
 
 			int idx = 0;
-			foreach (string str in debugLevels)
+			foreach (string str in debugMethodTypes)
 			{	
 				for (int j=0; j<method.Length; j++)
 				{
@@ -304,7 +304,7 @@ namespace NorreMex.App.HPTools
 				}
 				idx ++;
 			}
-			SetElement ("DebugMethods", debugLevels);
+			SetElement ("DebugMethods", debugMethodTypes);
 			SetElement ("DebugLevel", debugLevel);
 			SetElement ("DebugObjects", debugObjects);
 		}

@@ -119,11 +119,11 @@ namespace NorreMex.App.HPTools
 
 			//skip the enumeration during the configured delay window
 			System.DateTime currentTime = System.DateTime.Now;			
-			int hhour = currentTime.Hour;			
+			int hour = currentTime.Hour;			
 			int minutes = currentTime.Minute;
 			int gap = minutes - _delayMinutes; 
 
-			if (((hhour != _delayTime1) && (hhour != _delayTime2)) || 
+			if (((hour != _delayTime1) && (hour != _delayTime2)) || 
 				(gap <0 || gap >= this._delayLength))
 			{
 				try

@@ -168,11 +168,11 @@ namespace NorreMex.App.HPTools
 
 			//skip the enumeration during the configured delay window
 			System.DateTime currentTime = System.DateTime.Now;			
-			int hhour = currentTime.Hour;			
+			int hour = currentTime.Hour;			
 			int minutes = currentTime.Minute;
 			int gap = minutes - _delayMinutes; 
 
-			if (((hhour != _delayTime1) && (hhour != _delayTime2)) || 
+			if (((hour != _delayTime1) && (hour != _delayTime2)) || 
 				(gap <0 || gap >= this._delayLength))
 			{
 				try
@@ -227,24 +227,24 @@ namespace NorreMex.App.HPTools
 
 			try
 			{
-				IDictionaryEnumerator Enumerator;
-				Enumerator = _printerList.GetEnumerator ();
-				while (Enumerator.MoveNext ())
+				IDictionaryEnumerator enumerator;
+				enumerator = _printerList.GetEnumerator ();
+				while (enumerator.MoveNext ())
 				{
-					if (!discoveredPrinters.ContainsKey (Enumerator.Key))
+					if (!discoveredPrinters.ContainsKey (enumerator.Key))
 					{
-						PrintMonitorEventArgs e = new PrintMonitorEventArgs (DeviceEnumAction.Remove, (ManagementObject) Enumerator.Value);
-						deleteList.Add (Enumerator.Key, true);
+						PrintMonitorEventArgs e = new PrintMonitorEventArgs (DeviceEnumAction.Remove, (ManagementObject) enumerator.Value);
+						deleteList.Add (enumerator.Key, true);
 						if (PrinterChange != null)
 							PrinterChange (this, e);
 					}
 				}
 
-				IDictionaryEnumerator Enumerator2;
-				Enumerator2 = deleteList.GetEnumerator ();
-				while (Enumerator2.MoveNext ())
+				IDictionaryEnumerator deleteEnumerator;
+				deleteEnumerator = deleteList.GetEnumerator ();
+				while (deleteEnumerator.MoveNext ())
 				{
-					_printerList.Remove (Enumerator2.Key);
+					_printerList.Remove (deleteEnumerator.Key);
 				}
 			}
 			catch (Exception e)
@@ -267,10 +267,10 @@ namespace NorreMex.App.HPTools
 		DeviceEnumAction _devAction;
 		ManagementObject _printer;
 
-		public PrintMonitorEventArgs (DeviceEnumAction action, ManagementObject p)
+		public PrintMonitorEventArgs (DeviceEnumAction action, ManagementObject printer)
 		{
 			_devAction = action;
-			_printer = p;
+			_printer = printer;
 		}
 
 		public DeviceEnumAction PrinterEvent

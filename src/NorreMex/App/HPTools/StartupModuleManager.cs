@@ -128,9 +128,9 @@ namespace NorreMex.App.HPTools{
         public void Shutdown() {
             // Stops every known module in hash order, not in dependency order, so a dependency may
             // stop before a module that uses it.
-            foreach (Object ac in _modules.Keys){
-                Module appInitModule = (Module)_modules[ac];
-                appInitModule.ShutDownModule();
+            foreach (Object name in _modules.Keys){
+                Module module = (Module)_modules[name];
+                module.ShutDownModule();
             }
         }//Shutdown()
 

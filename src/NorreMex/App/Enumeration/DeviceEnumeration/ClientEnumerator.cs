@@ -45,7 +45,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 			_manifest = manifest;
 			_docPath = docPath;
 			_devContainer = devContainer;
-			_modelList = new ModelFinder(docPath);			
+			_modelFinder = new ModelFinder(docPath);			
 		} // ClientEnumerator
 
 
@@ -72,27 +72,27 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
             // Records are split at the marker text itself, so a '#' or any other character in a
             // field value stays in its record; without a marker the whole string stays one record,
             // which the loop below then skips.
-            string[] record = (enumString ?? string.Empty).Split(new string[] { DelimitString }, StringSplitOptions.None);
+            string[] records = (enumString ?? string.Empty).Split(new string[] { DelimitString }, StringSplitOptions.None);
             Hashtable devMap = new Hashtable();
 
 
             // Starts at 1 because record 0 is whatever came before the first marker, normally
             // empty.
-            for (int responses = 1; responses < record.Length; responses++) 
+            for (int recordNum = 1; recordNum < records.Length; recordNum++) 
             {
                 // Line 0 of each record is the rest of the marker line, so attribute lines start
                 // at index 1.
-                string[] devInfo = record[responses].Split("\n".ToCharArray());
+                string[] devInfo = records[recordNum].Split("\n".ToCharArray());
 
                 try 
                 {
                     for (int itemNum = 1; itemNum < devInfo.Length; itemNum++)
                     {
-                        string tempString = devInfo[itemNum].Trim();
+                        string line = devInfo[itemNum].Trim();
                         // Hashtable.Add throws on a repeated name within one record, which the
                         // catch below turns into an EnumerationException for the whole
                         // enumeration.
-                        devMap.Add(NameOf(tempString), ValueOf(tempString));
+                        devMap.Add(NameOf(line), ValueOf(line));
                     }
 
                     // Maps, that's why we have to confirm the entry exists
@@ -125,14 +125,14 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
                         // Now that we have all the info, check the database for a list of
                         // supported models.  If we find a match, then we can create a 
                         // ClientDevice.
-                        DriverListModel list = _modelList[driverName];
-                        if (list != null)
+                        DriverListModel model = _modelFinder[driverName];
+                        if (model != null)
                         {
                             // If the modelFilter has been set and is not NULL, uses the
                             // filter to determine whether this device should be added to
                             // the client device list.  The test is case insensitive.
                             if ((modelFilter != null) && 
-                                (0 != string.Compare(list.name, modelFilter, true)))
+                                (0 != string.Compare(model.name, modelFilter, true)))
                             {
                                 // devMap is reused across records, so it must be cleared before
                                 // every continue or the next record's Add calls would collide.
@@ -143,8 +143,8 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
                             // We don't want to add any client direct printers when it's
                             // actually the enumerator that's running so will ignore those
                             // n this machine, no exceptions
-                            string tempIP = IPAddress.Loopback.ToString();
-                            if (!tempIP.Equals(_clientName) && !_clientName.Equals("127.0.0.1"))
+                            string loopback = IPAddress.Loopback.ToString();
+                            if (!loopback.Equals(_clientName) && !_clientName.Equals("127.0.0.1"))
                             {
                                 if (connectionType.ToUpper().Equals("directdot4".ToUpper()) ||
                                     connectionType.ToUpper().Equals("directcomposite".ToUpper()))
@@ -165,11 +165,11 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
                                 // For duplicates, we want to check IP addresses
                                 // as part of determining equality since it's possible
                                 // to have locally attached up there
-                                if (ShouldReplace(client, list.name, isDefault))
+                                if (ShouldReplace(client, model.name, isDefault))
                                 {
                                     // MakeClientDevice finds the same device by port and adds
                                     // this queue to it.
-                                    client = MakeClientDevice(list, portName, address,
+                                    client = MakeClientDevice(model, portName, address,
                                         addresses, port, printerName, deviceIPv6Addresses, macAddress, connectionType);
 
                                     // A client device could not be created.  This is
@@ -180,7 +180,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
                                         DebugOutput.WriteLine(GetType().Name + ": MakeClientDevice returned null for: {0}", DebugOutput.DEBUG_LEVEL_ALWAYS, portName);
                                     }
                                 } 
-                                else if (ShouldSupplement(client, list.name, printerName))
+                                else if (ShouldSupplement(client, model.name, printerName))
                                 {
                                     client.AddFriendlyName(printerName);
                                 }
@@ -195,7 +195,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
                             } 
                             else 
                             {
-                                ClientDevice client = MakeClientDevice(list, portName, address, 
+                                ClientDevice client = MakeClientDevice(model, portName, address, 
                                     addresses, port, printerName, deviceIPv6Addresses, macAddress, connectionType);
                                 if (client != null)
                                 {
@@ -231,9 +231,9 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
                 
                 devInfo = null; 
                 devMap.Clear();
-            } // for ( responses  =  1 ; responses < len .. )	
+            } // for ( recordNum  =  1 ; recordNum < len .. )	
 
-            record  = null;
+            records  = null;
             // Devices that this enumeration no longer holds are cleaned up, so they stop polling.
             foreach (ClientDevice dev in _devContainer.Values)
             {
@@ -377,7 +377,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
                 NameValueCollection inheritsInfo = null;
                 if (model.inherits != null)
                 {
-                    inheritsInfo = _modelList.Parents;
+                    inheritsInfo = _modelFinder.Parents;
                 }
                 // First time for this device, need to create it using the printer data
                 if (client == null)
@@ -417,7 +417,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
         protected Hashtable _devContainer;
         protected Hashtable _clientDevs;
         protected string _docPath;
-        protected ModelFinder _modelList;
+        protected ModelFinder _modelFinder;
 
         #region HPTools
 
@@ -437,7 +437,7 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
         public Hashtable AddDevice(string driverName, string friendlyName, string portName,
             string address, string addresses, string[] ipv6Addresses, string macAddress, int portNum, string connectionType)
         {
-            DriverListModel model = _modelList[driverName];
+            DriverListModel model = _modelFinder[driverName];
             if (model != null)
             {
                 // Returns the whole container rather than the device; an unsupported driver leaves
@@ -525,9 +525,9 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
            }
 
            _docPath = null;
-           if (_modelList != null)
+           if (_modelFinder != null)
            {
-               _modelList.ShutDown();
+               _modelFinder.ShutDown();
            }
 		} // shutDown()
 

@@ -41,8 +41,8 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
                 {
                     // The refresh flag decides whether the processor parses new data or
                     // returns the enumerator already held.
-                    ClientEnumerator enumList = _enumProcessor.GetClientEnumerator(refresh);
-                    devices = enumList.ClientDeviceList;
+                    ClientEnumerator enumerator = _enumProcessor.GetClientEnumerator(refresh);
+                    devices = enumerator.ClientDeviceList;
                 }
                 // Add a device
                 else if (_devAction == DeviceEnumAction.Add)

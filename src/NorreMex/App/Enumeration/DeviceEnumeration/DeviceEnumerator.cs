@@ -152,8 +152,8 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 						// and Remove(0, 0) removes nothing.
 						ipv6AddrLine			= ipv6AddrLine.Remove(0, ipv6AddrLine.IndexOf('=') + 1);
 						string[] ipv6Addresses	= ipv6AddrLine.Split(new char[] {' '});
-						string defaultLine		= reader.ReadLine();
-						System.Collections.ArrayList addrs	= GetAllAddrs(defaultLine);
+						string addressesLine		= reader.ReadLine();
+						System.Collections.ArrayList addrs	= GetAllAddrs(addressesLine);
 						string isDefaultLine	= reader.ReadLine();
 						string isSharedLine		= reader.ReadLine();
 						// A record is exactly eleven lines after the header, and this read skips

@@ -176,9 +176,9 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
             ClientEnumerator cEnum = null;
             StringBuilder responseBuf = new StringBuilder();  // master list of devices to send
             StringBuilder res  = new StringBuilder();
-            string line1  = null;
-            string line2  = null;
-            string line3  = null;
+            string printerNameLine  = null;
+            string driverNameLine  = null;
+            string portNameLine  = null;
 
 			// "ENUM DEVICE" leaves "DEVICE" after the prefix is removed.
 			oneLine = oneLine.Substring("ENUM".Length).Trim();
@@ -214,23 +214,23 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
 				
                             if (oneLine.Trim().StartsWith("PrinterName"))
                             { 
-                                line1 = oneLine.Trim() + CRLF;
+                                printerNameLine = oneLine.Trim() + CRLF;
                             } 
                             else if (oneLine.Trim().StartsWith("DriverName"))
                             { 
-                                line2 = oneLine.Trim() + CRLF;
+                                driverNameLine = oneLine.Trim() + CRLF;
                             } 
                             else if (oneLine.Trim().StartsWith("PortName"))
                             { 
-                                line3 = oneLine.Trim() + CRLF;
+                                portNameLine = oneLine.Trim() + CRLF;
 
                                 // PortName is expected after PrinterName and DriverName; a missing
                                 // earlier line appends nothing for it, and a stale one is reused
                                 // from the previous device.
-                                responseBuf.Append(line1).Append(line2).Append(line3).Append(clientAddress); 
+                                responseBuf.Append(printerNameLine).Append(driverNameLine).Append(portNameLine).Append(clientAddress); 
                                 // The key includes the trailing CRLF, so lookups must use the same
                                 // "PortName=...\r\n" form.
-                                m_queueStatusMap[ line3 ] = responseBuf.ToString();
+                                m_queueStatusMap[ portNameLine ] = responseBuf.ToString();
     
                                 responseBuf.Remove(0, responseBuf.Length);
                             } // else if

@@ -130,26 +130,26 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
         }
 
         /// <summary>
-        /// This function fills up the _deviceInfo object from the PRINTER_INFO parameter
+        /// This function fills up the devEnumArgs object from the PRINTER_INFO parameter
         /// </summary>
-        /// <param name="printerEvent"></param>
-        /// <param name="_devInfo"></param>
-        public void RetrieveDeviceInfo(PRINTER_INFO printerEvent, 
-            DevEnumEventArgs _devInfo)
+        /// <param name="printer"></param>
+        /// <param name="devEnumArgs"></param>
+        public void RetrieveDeviceInfo(PRINTER_INFO printer, 
+            DevEnumEventArgs devEnumArgs)
         {
-            string portName = printerEvent.szPortName;
+            string portName = printer.szPortName;
             string address;
             string connectionType;
             // A host name wins over an IP address; with neither, the port name stands in as the
             // address and the printer counts as direct-attached.
-            if (printerEvent.szHostName != null)
+            if (printer.szHostName != null)
             {
-                address = printerEvent.szHostName;
+                address = printer.szHostName;
                 connectionType = "NETWORK";
             }
-            else if (printerEvent.szIPAddress != null)
+            else if (printer.szIPAddress != null)
             {
-                address = printerEvent.szIPAddress;
+                address = printer.szIPAddress;
                 connectionType = "NETWORK";
             }
             else
@@ -157,15 +157,15 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
                 address = portName;
                 connectionType = "DIRECTCOMPOSITE";
             }
-            _devInfo.DriverName = printerEvent.szDriverName;
-            _devInfo.PortName = printerEvent.szPortName;
-            _devInfo.Address = address;
-            _devInfo.IPv6Addresses = printerEvent.IPv6Addresses;
-            _devInfo.Addresses = printerEvent.Addresses;
-            _devInfo.MacAddress = printerEvent.MacAddress;
-            _devInfo.ConnectionType = connectionType;
-            _devInfo.PortNumber = (int) printerEvent.dwPortNum;
-            _devInfo.FriendlyName = printerEvent.szPrinterName;
+            devEnumArgs.DriverName = printer.szDriverName;
+            devEnumArgs.PortName = printer.szPortName;
+            devEnumArgs.Address = address;
+            devEnumArgs.IPv6Addresses = printer.IPv6Addresses;
+            devEnumArgs.Addresses = printer.Addresses;
+            devEnumArgs.MacAddress = printer.MacAddress;
+            devEnumArgs.ConnectionType = connectionType;
+            devEnumArgs.PortNumber = (int) printer.dwPortNum;
+            devEnumArgs.FriendlyName = printer.szPrinterName;
         }
 
         /// <summary>

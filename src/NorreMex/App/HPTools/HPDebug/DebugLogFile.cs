@@ -52,31 +52,31 @@ namespace NorreMex.App.HPTools.HPDebug {
         }//()
 
         public void WriteLine() { 
-            WriteData(WriteOptions.WriteLine1, null, null);
+            WriteData(WriteOptions.NewLine, null, null);
         }//WriteLine()
 
 
         public void WriteLine(string msg) { 
-            WriteData(WriteOptions.WriteLine2, msg, null);
+            WriteData(WriteOptions.Line, msg, null);
         }//WriteLine()
 
 
         public void Write(string msg) { 
-            WriteData(WriteOptions.Write1, msg, null);
+            WriteData(WriteOptions.Text, msg, null);
         }//Write()
 
 
         public void WriteLine(string msg, params Object[] formatParams) { 
-            WriteData(WriteOptions.WriteLine3, msg, formatParams); 
+            WriteData(WriteOptions.FormattedLine, msg, formatParams); 
         }//WriteLine()
 
 
         public void Write(string msg, params Object[] formatParams) { 
-            WriteData(WriteOptions.Write2, msg, formatParams);
+            WriteData(WriteOptions.FormattedText, msg, formatParams);
         }//Write()
 
 
-        private enum WriteOptions{WriteLine1, WriteLine2, WriteLine3, Write1, Write2};
+        private enum WriteOptions{NewLine, Line, FormattedLine, Text, FormattedText};
 
 
         private void WriteData(WriteOptions type, string msg, params Object[] formatParams) {
@@ -87,30 +87,30 @@ namespace NorreMex.App.HPTools.HPDebug {
                 string dateString = createDate.ToString("r") + "; ";
                 // The FileInfo is captured before appending; the size check below refreshes it
                 // because the FileInfo has not yet read its state.
-                FileInfo FI = new FileInfo(m_logFile);
+                FileInfo logFileInfo = new FileInfo(m_logFile);
                 StreamWriter logWriter = null;
 
                 try {
                     logWriter = File.AppendText(m_logFile);
 
                     switch(type) {
-                        case WriteOptions.WriteLine1:
+                        case WriteOptions.NewLine:
                             logWriter.Write(dateString);
                             logWriter.WriteLine();
                             break;
-                        case WriteOptions.WriteLine2:
+                        case WriteOptions.Line:
                             logWriter.Write(dateString);
                             logWriter.WriteLine(msg);
                             break;
-                        case WriteOptions.WriteLine3:
+                        case WriteOptions.FormattedLine:
                             logWriter.Write(dateString);
                             logWriter.WriteLine(msg, formatParams);
                             break;
-                        case WriteOptions.Write1:
+                        case WriteOptions.Text:
                             logWriter.Write(dateString);
                             logWriter.Write(msg);
                             break;
-                        case WriteOptions.Write2:
+                        case WriteOptions.FormattedText:
                             logWriter.Write(dateString);
                             logWriter.Write(msg, formatParams);
                             break;
@@ -123,9 +123,9 @@ namespace NorreMex.App.HPTools.HPDebug {
 
                     // if bigger than maxSize do a round robin save, save to the m_logFileStore then clear the
                     // m_logFile
-                    if( FI.Length >= m_maxSize) {
+                    if( logFileInfo.Length >= m_maxSize) {
                         try {
-                            FI.MoveTo(m_logFileStore);
+                            logFileInfo.MoveTo(m_logFileStore);
                         }
                         catch {
                             // The move fails when the target exists, so the old store is deleted
@@ -137,7 +137,7 @@ namespace NorreMex.App.HPTools.HPDebug {
                                 Directory.Delete(m_logFileStore);
                             }
 
-                            FI.MoveTo(m_logFileStore);
+                            logFileInfo.MoveTo(m_logFileStore);
                         }    // probably failed because m_logFileStore file was open...so delete it and try again
                     }//if
                 } catch (Exception e) {
@@ -149,7 +149,7 @@ namespace NorreMex.App.HPTools.HPDebug {
                     // WriteData on the same thread.
                     DebugOutput.WriteLine("--> DebugLogFile, msg(): " + e.ToString(), DebugOutput.DEBUG_LEVEL_ALWAYS);
                 } finally {
-                    FI = null;
+                    logFileInfo = null;
                 }
 
             }//lock
