@@ -410,7 +410,6 @@ namespace NorreMex.App.Enumeration.DeviceEnumeration
         } // MakeClientDevice( .. )
 
         static protected readonly  string DelimitString = "Response:Enumerate";
-        static protected readonly  string NewDelimiter = "#";
         static protected readonly  string UnknownModel = "ignore";
         protected string _clientName;
         protected Hashtable _manifest;
